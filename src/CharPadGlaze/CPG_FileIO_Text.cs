@@ -2,7 +2,7 @@ using System.IO;
 using System.Windows.Forms;
 using System.Text; // For encoding.
 
-using Nordevan.Maps;
+using Nordevan;
 using Nordevan.Chars;
 
 namespace CharPadGlaze

@@ -1,5 +1,32 @@
 namespace Nordevan.Chars
 {
+    #region Modes
+
+    /// <summary>
+    /// Char display modes; the numbers are stored in project files.
+    /// </summary>
+    public enum DisplayModes : byte
+    {
+        HiRes = 0,
+        MCM = 1,
+        ECM = 2,
+    }
+
+    /// <summary>
+    /// Char colouring methods; the numbers are stored in project files. Global and PerImage are
+    /// the per-map method under other names.
+    /// </summary>
+    public enum ColouringMethods : byte
+    {
+        PerMap = 0,
+        PerTile = 1,
+        PerChar = 2,
+        Global = PerMap,
+        PerImage = PerMap,
+    }
+
+    #endregion
+
     /// <summary>
     /// stores settings for CharPad Project
     /// </summary>
