@@ -1028,20 +1028,13 @@ namespace CharPadGlaze
 			{
 				// The preview shows 40 map columns, so the scroll range stops 40 short of the map
 				// width; a 100-column map gives a maximum of 60, and maps of 40 columns or fewer
-				// clamp to 0 so the bar never goes negative.
-				scrollBarFG.Maximum	= ProjFG.Map.Width - 40;
-				if(scrollBarFG.Maximum < 0)
-				{
-					scrollBarFG.Maximum	= 0;
-				}
+				// give 0. The value is clamped before it is set, because a Maximum below the
+				// Minimum would lower the Minimum too, so the bar never goes negative.
+				scrollBarFG.Maximum	= Math.Max(0, ProjFG.Map.Width - 40);
 			}
 			if((ProjBG != null) && (ProjBG.Map != null))
 			{
-				scrollBarBG.Maximum	= ProjBG.Map.Width - 40;
-				if(scrollBarBG.Maximum < 0)
-				{
-					scrollBarBG.Maximum	= 0;
-				}
+				scrollBarBG.Maximum	= Math.Max(0, ProjBG.Map.Width - 40);
 			}
 		}
 	}

@@ -1,4 +1,6 @@
 using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
 using Nordevan.Chars;
 using Xunit;
 
@@ -45,6 +47,35 @@ namespace CharPadGlaze.Tests
             Assert.Equal(0x40, glaze.Chars2.Items[3].Data[0]);
             Assert.Equal(0x00, glaze.Chars2.Items[2].Data[0]);
             Assert.Equal(0x40, glaze.Chars2.Items[4].Data[0]);
+        }
+
+        [Fact]
+        public void BuildAndShow_KeepsForegroundChar0SeeThroughWhenTopLeftIsAWall()
+        {
+            // Char 2 is unused, so the tidy-up renumbers the rest.
+            CP_Project fg = TestProjects.Make(new byte[] { 0x00, 0xFF, 0x3C }, 3, 1, 0, 0);
+            CP_Project bg = TestProjects.Make(new byte[] { 0x00, 0x01 }, 3, 1, 1, 0);
+            CPG_Project glaze = new CPG_Project();
+            Assert.True(glaze.MakeFromCharPadProjects(fg, bg));
+
+            Assert.Equal(new uint[] { 1, 0, 0 }, new[] { glaze.MapFG.Data[0, 0], glaze.MapFG.Data[0, 1], glaze.MapFG.Data[0, 2] });
+            Assert.Equal(0x00, glaze.Chars1.Items[0].Data[0]);
+        }
+
+        [Fact]
+        public void OpenProject_NarrowMapKeepsTheScrollBarAtZero()
+        {
+            using (Form_Main form = new Form_Main())
+            {
+                BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+                typeof(Form_Main).GetField("ProjFG", flags).SetValue(form, TestProjects.Make(new byte[] { 0 }, 30, new uint[30]));
+                typeof(Form_Main).GetMethod("UpdateForm", flags).Invoke(form, null);
+                HScrollBar bar = (HScrollBar)typeof(Form_Main).GetField("scrollBarFG", flags).GetValue(form);
+
+                Assert.Equal(0, bar.Minimum);
+                Assert.Equal(0, bar.Maximum);
+                Assert.Equal(0, bar.Value);
+            }
         }
     }
 }

@@ -980,8 +980,8 @@ namespace Nordevan.Chars
       }
 
       /// <summary>
-      /// usedValues holds old indices to keep, each below count. Kept images follow the set's
-      /// enumeration order, and old indices not in the set map to -1. Returns null when the set is
+      /// usedValues holds old indices to keep, each below count. Kept images keep their index
+      /// order, and old indices not in the set map to -1. Returns null when the set is
       /// as large as the array.
       /// </summary>
       public int[] RemoveUnused(HashSet<uint> usedValues)
@@ -1004,7 +1004,7 @@ namespace Nordevan.Chars
 
          a = 0;
 
-         foreach (uint index in usedValues)
+         foreach (uint index in new SortedSet<uint>(usedValues))
          {
             newItems[a] = Items[index];
             newIndices[index] = a;

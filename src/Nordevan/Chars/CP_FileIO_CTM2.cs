@@ -113,7 +113,12 @@ namespace Nordevan.Chars
             // tcolr
             if (header[8] == 1)
             {
-                for (l = 0; l < x; l++) p.Tiles.Items[l].Colour = (byte)f.ReadByte();
+                // Without tiles the colour bytes are still consumed, as the tile cells are above.
+                for (l = 0; l < x; l++)
+                {
+                    if (p.Tiles != null) p.Tiles.Items[l].Colour = (byte)f.ReadByte();
+                    else f.ReadByte();
+                }
             }
 
             // tmap

@@ -150,12 +150,13 @@ namespace Nordevan.Chars
             // tcolr
             if (header[8] == 1)
             {
-                for (l = 0; l < x; l++) p.Tiles.Items[l].Colour = (byte)f.ReadByte();
-                if (k == 1)
+                for (l = 0; l < x; l++)
                 {
-                    // With 1x1 tiles each tile is a char, so tile colours are copied onto the
-                    // chars.
-                    for (l = 0; l < x; l++) p.Chars.Items[l].Colour = p.Tiles.Items[l].Colour;
+                    bb = (byte)f.ReadByte();
+                    if (p.Tiles != null) p.Tiles.Items[l].Colour = bb;
+                    // With 1x1 tiles each tile is a char (and there is no tile set), so tile
+                    // colours are copied onto the chars.
+                    if (k == 1) p.Chars.Items[l].Colour = bb;
                 }
             }
 

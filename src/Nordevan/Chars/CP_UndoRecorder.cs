@@ -246,7 +246,7 @@ namespace Nordevan.Chars
 				this.Proj.Tiles.Items[this.Proj.Tiles.Cs].SelPointA.Y = this.TileAy;
 				this.Proj.Tiles.Items[this.Proj.Tiles.Cs].SelPointB.X = this.TileBx;
 				this.Proj.Tiles.Items[this.Proj.Tiles.Cs].SelPointB.Y = this.TileBy;
-				this.Proj.Tiles.ClipSelectors();
+				this.Proj.Tiles.Items[this.Proj.Tiles.Cs].ClipSelectors();
 			}
 
 			if (this.Proj.Map != null)
