@@ -170,13 +170,14 @@ namespace Nordevan.Chars
 				{
 					// Decompress gives each tile its own run of characters, so a character can
 					// take its tile's colour without touching other tiles. Duplicates are merged
-					// afterwards.
+					// afterwards, under the new method, so that their colours are compared.
 					this.Decompress( );
 					
 					for ( i = 0;  i < tileCount;  i ++ )
 						for ( int a = 0;  a < tileArea;  a ++ )
 							Chars.Items[i * tileArea + a].Colour = Tiles.Items[i].Colour;
 					
+					Settings.ColouringMethod = newMethod;
 					CP_ProjectPowerTools.Chars_SafeRemoveDuplicates( this );
 				}				
 				
