@@ -111,31 +111,6 @@ namespace CharPadGlaze.Tests
             Assert.Equal(14, p.Settings.Colr_Chr);
         }
 
-        /// <summary>
-        /// An MCM project with 2x2 tiles, per-tile colouring, materials and char colours.
-        /// </summary>
-        private static CP_Project MakeTiled()
-        {
-            CP_Project p = new CP_Project(3, 2, 2, 2, 3, 2);
-            for (int i = 0; i < 3; i++)
-            {
-                for (int y = 0; y < 8; y++) { p.Chars.Items[i].Data[y] = (byte)(i * 16 + y); }
-                p.Chars.Items[i].SetAttributeByte((byte)(0x10 * i + 8 + i));
-            }
-            p.Tiles.Items[0].Data[0, 1] = 1;
-            p.Tiles.Items[1].Data[1, 1] = 2;
-            p.Tiles.Items[0].Colour = 10;
-            p.Tiles.Items[1].Colour = 13;
-            p.Map.Data[1, 2] = 1;
-            p.Settings.ColouringMethod = ColouringMethods.PerTile;
-            p.Settings.DisplayMode = DisplayModes.MCM;
-            p.Settings.Colr_Bg1 = 6;
-            p.Settings.Colr_Bg2Mc1 = 2;
-            p.Settings.Colr_Bg3Mc2 = 5;
-            p.Settings.Colr_Chr = 9;
-            return p;
-        }
-
         private static void AssertSameTiled(CP_Project a, CP_Project b)
         {
             Assert.Equal(a.Chars.Items.Select(c => c.Data), b.Chars.Items.Select(c => c.Data));
@@ -158,10 +133,10 @@ namespace CharPadGlaze.Tests
             for (int v = 0; v < Savers.Length; v++)
             {
                 string path = TestProjects.TempFile(".ctm");
-                Assert.True(Savers[v](MakeTiled(), path));
+                Assert.True(Savers[v](TestProjects.MakeTiled(), path));
                 CP_Project back = SavedLoaders[v](path);
                 File.Delete(path);
-                AssertSameTiled(MakeTiled(), back);
+                AssertSameTiled(TestProjects.MakeTiled(), back);
             }
 
             // Per-char colouring without tiles keeps each char's colour.
@@ -190,7 +165,7 @@ namespace CharPadGlaze.Tests
             for (int v = 0; v < Savers.Length; v++)
             {
                 string path = TestProjects.TempFile(".ctm");
-                Savers[v](MakeTiled(), path);
+                Savers[v](TestProjects.MakeTiled(), path);
                 files.Add(Tuple.Create(SavedLoaders[v], File.ReadAllBytes(path).ToList()));
                 File.Delete(path);
             }
@@ -237,7 +212,7 @@ namespace CharPadGlaze.Tests
         [Fact]
         public void BinaryDumps_LoadBackTheSameData()
         {
-            CP_Project p = MakeTiled();
+            CP_Project p = TestProjects.MakeTiled();
             string chars = TestProjects.TempFile(".bin"), attribs = TestProjects.TempFile(".bin");
             string tiles = TestProjects.TempFile(".bin"), colours = TestProjects.TempFile(".bin"), map = TestProjects.TempFile(".bin");
             Assert.True(p.Chars.SaveBinary(chars));
@@ -265,7 +240,7 @@ namespace CharPadGlaze.Tests
         [Fact]
         public void TextExport_WritesLabelledBlocksSixteenValuesALine()
         {
-            CP_Project p = MakeTiled();
+            CP_Project p = TestProjects.MakeTiled();
             SOLDENIA_Map map = new SOLDENIA_Map(5, 4);
             map.Data[3, 4] = 0x1FF;
             string path = TestProjects.TempFile(".asm");
