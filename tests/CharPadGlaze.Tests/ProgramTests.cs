@@ -71,10 +71,9 @@ namespace CharPadGlaze.Tests
         {
             using (Form_Main form = new Form_Main())
             {
-                BindingFlags flags = Private;
-                typeof(Form_Main).GetField("ProjFG", flags).SetValue(form, TestProjects.Make(new byte[] { 0 }, 30, new uint[30]));
-                typeof(Form_Main).GetMethod("UpdateForm", flags).Invoke(form, null);
-                HScrollBar bar = (HScrollBar)typeof(Form_Main).GetField("scrollBarFG", flags).GetValue(form);
+                typeof(Form_Main).GetField("ProjFG", Private).SetValue(form, TestProjects.Make(new byte[] { 0 }, 30, new uint[30]));
+                typeof(Form_Main).GetMethod("UpdateForm", Private).Invoke(form, null);
+                HScrollBar bar = (HScrollBar)typeof(Form_Main).GetField("scrollBarFG", Private).GetValue(form);
 
                 Assert.Equal(0, bar.Minimum);
                 Assert.Equal(0, bar.Maximum);

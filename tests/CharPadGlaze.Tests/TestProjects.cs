@@ -82,15 +82,10 @@ namespace CharPadGlaze.Tests
         public static CP_Project SaveAndLoad7(CP_Project p)
         {
             string path = TempFile(".ctm");
-            Assert(CP_FileIO_CTM7.Save(p, path));
+            Xunit.Assert.True(CP_FileIO_CTM7.Save(p, path));
             CP_Project q = CP_FileIO_CTM7.Load(path);
             File.Delete(path);
             return q;
-        }
-
-        private static void Assert(bool ok)
-        {
-            Xunit.Assert.True(ok);
         }
     }
 }
