@@ -592,6 +592,7 @@ namespace CharPadGlaze
 				{
 					G1.DrawLine(P, 0, Yy, pbx_Main.Width, Yy);
 				}
+				P.Dispose();
 			}
 		}
 
@@ -607,7 +608,11 @@ namespace CharPadGlaze
 				return false;
 			}
 
-			// Create a Glaze image.
+			// Create a Glaze image, releasing the previous one.
+			if(Image != null)
+			{
+				Image.Dispose();
+			}
 			Image = Rend.DrawScreen_Glaze(ProjGlaze, trackBar1.Value, scrollBarFG.Value, scrollBarBG.Value,
 											btn_ShowFG.Checked, btn_ShowBG.Checked, btn_Shades.Checked);
 
@@ -715,21 +720,23 @@ namespace CharPadGlaze
 			}
 
 			// Prompt for folder.
-			Form_DirectorySelect	DIRsel = new Form_DirectorySelect();
-			if(DIRsel.ShowDialog() == DialogResult.OK)
+			using(Form_DirectorySelect	DIRsel = new Form_DirectorySelect())
 			{
-				string	Path = DIRsel.SelectedPath;
-
-				// Make sure it exists.
-				if(!Directory.Exists(Path))
+				if(DIRsel.ShowDialog() == DialogResult.OK)
 				{
-					MessageBox.Show("The selected path does not exist.",
-										AppName, MessageBoxButtons.OK, MessageBoxIcon.Error);
-					return;
-				}
+					string	Path = DIRsel.SelectedPath;
 
-				// Save.
-				ProjGlaze.SaveBinaries(Path);
+					// Make sure it exists.
+					if(!Directory.Exists(Path))
+					{
+						MessageBox.Show("The selected path does not exist.",
+											AppName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+						return;
+					}
+
+					// Save.
+					ProjGlaze.SaveBinaries(Path);
+				}
 			}
 		}
 
@@ -826,10 +833,11 @@ namespace CharPadGlaze
 				return false;
 			}
 
-			// Create the Glazed project.
-			ProjGlaze	= new CPG_Project();
-			if(ProjGlaze.MakeFromCharPadProjects(ProjFG, ProjBG) == true)
+			// Create the Glazed project; it replaces the current one only when the merge succeeds.
+			CPG_Project	Glaze	= new CPG_Project();
+			if(Glaze.MakeFromCharPadProjects(ProjFG, ProjBG) == true)
 			{
+				ProjGlaze	= Glaze;
 				return true;
 			}
 

@@ -122,6 +122,17 @@ namespace CharPadGlaze.Tests
             CP_Project mcm = TestProjects.Make(new byte[] { 0x00, 0xFF }, 2, 1, 0);
             mcm.Settings.DisplayMode = DisplayModes.MCM;
             Assert.False(new CPG_Project().MakeFromCharPadProjects(fg, mcm));
+
+            // A merge that fails past the window's own checks leaves no merged project to export.
+            using (Form_Main form = new Form_Main())
+            {
+                CP_Project noMap = TestProjects.Make(new byte[] { 0x00 }, 1, 0);
+                noMap.Map = null;
+                typeof(Form_Main).GetField("ProjFG", Private).SetValue(form, fg);
+                typeof(Form_Main).GetField("ProjBG", Private).SetValue(form, noMap);
+                Assert.False((bool)typeof(Form_Main).GetMethod("MakeGlazeProject", Private).Invoke(form, null));
+                Assert.Null(typeof(Form_Main).GetField("ProjGlaze", Private).GetValue(form));
+            }
         }
 
         [Fact]
