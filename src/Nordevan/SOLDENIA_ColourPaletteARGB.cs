@@ -96,10 +96,10 @@ namespace Nordevan
             for (int i = 0; i < Items.Length; i++) { Items[i].AdjustBrightness(k); }
             if (lockbw)
             {
-                // Entries 0 and 1 are set after the adjustment, so they stay black and white
-                // whatever k is.
+                // Entries 0 and 1 (where there is one) are set after the adjustment, so they stay
+                // black and white whatever k is.
                 Items[0].LoadValue(0xFF000000);
-                Items[1].LoadValue(0xFFFFFFFF);
+                if (Items.Length > 1) { Items[1].LoadValue(0xFFFFFFFF); }
             }
             return true;
         }
@@ -119,7 +119,7 @@ namespace Nordevan
             if (lockbw)
             {
                 Items[0].LoadValue(0xFF000000);
-                Items[1].LoadValue(0xFFFFFFFF);
+                if (Items.Length > 1) { Items[1].LoadValue(0xFFFFFFFF); }
             }
             return true;
         }
@@ -158,7 +158,7 @@ namespace Nordevan
             if (lockbw)
             {
                 Items[0].LoadValue(0xFF000000);
-                Items[1].LoadValue(0xFFFFFFFF);
+                if (Items.Length > 1) { Items[1].LoadValue(0xFFFFFFFF); }
             }
             return true;
         }

@@ -1405,10 +1405,9 @@ namespace Nordevan
                     {
                         uint v = Data[y, x] & 63;
 
-                        // A cell whose block index would pass 63 after adding q is set to 0 rather
-                        // than spilling into the next block. This check comes before the v >= p
-                        // test, so it applies to every cell.
-                        if ((v + q) > 63) Data[y, x] = 0;       // zero-off ran over the limit
+                        // A cell at or above p whose block index would pass 63 after adding q is
+                        // set to 0 rather than spilling into the next block; cells below p stay.
+                        if (v >= p && (v + q) > 63) Data[y, x] = 0;       // zero-off ran over the limit
                         else if (v >= p) Data[y, x] += (uint)((q & 63));  //move range up by q (stay modulo 64)
                     }
                 }

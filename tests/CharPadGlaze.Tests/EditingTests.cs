@@ -84,6 +84,12 @@ namespace CharPadGlaze.Tests
             Assert.Equal(picture, TestProjects.Picture(p));
             Assert.False(p.SwitchColourMethod(ColouringMethods.PerTile, true));
             Assert.False(new CP_Project(2, 0, 1, 1, 2, 2).SwitchColourMethod(ColouringMethods.PerTile, true));
+            CP_Project huge = new CP_Project(2, CP_Project.CharImageMaxCount / 100 + 1, 10, 10, 2, 2);
+            huge.Settings.ColouringMethod = ColouringMethods.PerTile;
+            Assert.False(huge.SwitchColourMethod(ColouringMethods.PerChar, true));
+            Assert.False(huge.Detile());
+            Assert.Equal(ColouringMethods.PerTile, huge.Settings.ColouringMethod);
+            Assert.NotNull(huge.Tiles);
 
             Assert.True(p.SetKeyMap(KeyCharMap.Subscii_x37));
             Assert.Same(CP_AsciiConversionTables.ConvTable_Subscii_x37, p.AsciiConversionTable);
@@ -212,6 +218,23 @@ namespace CharPadGlaze.Tests
             Assert.Equal(0x06, p.Chars.Items[7].Data[1]);
             Assert.Equal(3, tile.GetPixel(8, 6, false));
             Assert.False(CP_XTileTransport.InstallOver(TestProjects.MakeTiled(), tile, 1));
+
+            CP_XTile odd = new CP_XTile(3, 1);
+            odd.Images[0, 1].Colour = 10;
+            odd.Images[0, 1].Data[0] = 0x40;                             // pair 0 holds pen 1
+            Assert.True(odd.ReflectLR(new CP_ProjectSettings { ColouringMethod = ColouringMethods.PerChar }));
+            Assert.Equal(0x41, odd.Images[0, 1].Data[0]);
+
+            CP_Project three = TestProjects.MakeTiled();
+            Assert.True(three.Decompress());
+            three.Tiles.Cs = 0;
+            Assert.True(CP_XTileTransport.InstallInsert(three, CP_XTileTransport.Fetch(three, 1, 1), 1));
+            Assert.Equal(new byte[] { 10, 13, 13 }, three.Tiles.Items.Select(t => t.Colour));
+            Assert.Equal(2u, three.Map.Data[1, 2]);
+            Assert.Equal(three.Chars.Items[7].Data, three.Chars.Items[11].Data);
+            three.Tiles.Ca = three.Tiles.Cb = 0;
+            Assert.Equal(13, CP_XTileTransport.FetchDelete(three, 2, 2).Items[0].Colour);
+            Assert.Equal(new byte[] { 10, 13 }, three.Tiles.Items.Select(t => t.Colour));
         }
 
         [Fact]
@@ -255,6 +278,12 @@ namespace CharPadGlaze.Tests
             Assert.Equal(3, map.Height);
             Assert.True(map.CorrectDataDeletion(2, 3, false));
             Assert.False(map.ContainsGreaterThan(9));
+
+            SOLDENIA_Map ecm = new SOLDENIA_Map(2, 1);
+            ecm.Data[0, 0] = 9;
+            ecm.Data[0, 1] = 11;
+            Assert.True(ecm.CorrectDataInsertion(10, 55, true));
+            Assert.Equal(new uint[] { 9, 0 }, Row(ecm, 0));
 
             // Typing with a key map: letters fold to screen codes, then the line wraps.
             CP_Project p = new CP_Project(64, 0, 1, 1, 4, 2);
@@ -308,6 +337,16 @@ namespace CharPadGlaze.Tests
             Assert.True(chars.Delete(0, false));
             Assert.Equal(4, chars.Count);
             Assert.Equal(0, chars.Items.Count(i => i.Data[0] == 7));
+
+            // An array pasted over itself at an offset, or appended to itself, keeps its order.
+            CP_CharImageArray own = new CP_CharImageArray(3);
+            for (int i = 0; i < 3; i++) { own.Items[i].Data[0] = (byte)(i + 1); }
+            Assert.True(own.PasteOver(own, 1, false));
+            Assert.Equal(new byte[] { 1, 1, 2, 3 }, own.Items.Select(i => i.Data[0]));
+            Assert.True(own.PasteAppend(own));
+            Assert.Equal(new byte[] { 1, 1, 2, 3, 1, 1, 2, 3 }, own.Items.Select(i => i.Data[0]));
+            Assert.True(own.PasteInsert(own.Copy(0, 0, false), 2, true));
+            Assert.Equal(new byte[] { 1, 1, 1, 2, 3, 1, 1, 2, 3 }, own.Items.Take(9).Select(i => i.Data[0]));
         }
 
         [Fact]

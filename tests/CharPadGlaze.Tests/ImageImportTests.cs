@@ -55,5 +55,23 @@ namespace CharPadGlaze.Tests
                 }
             }
         }
+
+        [Fact]
+        public void ImportTools_CropToWholeCellsAndRotateByWholeTurns()
+        {
+            Bitmap bmp = new Bitmap(20, 10);
+            Assert.True(CP_ImageImportTools.CropWholeCells(ref bmp, 8, 8));
+            Assert.Equal(new Size(16, 8), bmp.Size);
+
+            // One step of a one-step turn, or five of five, is a whole turn.
+            CP_HybridImage sprite = new CP_HybridImage(24, 21);
+            sprite.Data[2, 3] = 7;
+            sprite.Data[15, 20] = 4;
+            foreach (int steps in new[] { 1, 5 })
+            {
+                CP_HybridImage turned = sprite.RotateCopy(steps, steps);
+                Assert.Equal(sprite.Data, turned.Data);
+            }
+        }
     }
 }

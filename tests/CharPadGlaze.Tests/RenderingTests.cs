@@ -100,6 +100,8 @@ namespace CharPadGlaze.Tests
             Assert.Equal(Normal(2), map.GetPixel(6, 0).ToArgb());              // tile 0, colour 10
             Assert.Equal(Normal(5), map.GetPixel(38, 16).ToArgb());            // tile 1, colour 13
             Assert.Equal((int)Rend.COLR_GRID1, Rend.DrawMapRegion(p, 4, 1, 0, 0, false, false).GetPixel(50, 0).ToArgb());
+            p.Tiles = null;
+            Assert.Equal(24, Rend.DrawMapRegion(p, 3, 2, 0, 0, false, false).Width);
         }
     }
 }

@@ -454,6 +454,8 @@ namespace Nordevan.Chars
                count = newImages.Count;
 
                ClipSelectors();
+
+               return true;
             }
          }
          else
@@ -514,14 +516,17 @@ namespace Nordevan.Chars
          }
          else
          {
+            // It's necessary to copy all images in array b before pasting them
+            // into array this, because array b may be a reference to array this.
+            if (images == this)
+               images = Copy();
+
             // Pasting past the end grows the array to fit instead of truncating the source.
             if (n + images.Count > count)
                Resize(n + images.Count);
 
             for (a = 0; a < images.Count && n + a < count; a++)
             {
-               // It's necessary to copy all images in array b before pasting them
-               // into array this, because array b may be a reference to array this.
                image = images.Items[a].Copy();
                Items[n + a].PasteOver(image);
             }
@@ -541,6 +546,11 @@ namespace Nordevan.Chars
          if (images.Items == null)
             return false;
 
+         // It's necessary to copy all images in array b before appending them
+         // to array this, because array b may be a reference to array this.
+         if (images == this)
+            images = Copy();
+
          // An empty source leaves the size unchanged, so Resize reports false and nothing is
          // appended.
          if (!Resize(count + images.Count))
@@ -548,8 +558,6 @@ namespace Nordevan.Chars
 
          for (a = 0; a < images.Count; a++)
          {
-            // It's necessary to copy all images in array b before pasting them
-            // into array this, because array b may be a reference to array this.
             image = images.Items[a].Copy();
             Items[count - images.Count + a].PasteOver(image);
          }

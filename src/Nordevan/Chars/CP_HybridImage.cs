@@ -350,7 +350,7 @@ namespace Nordevan.Chars
 			double rax, cax;
 
 			// Steps of rotation per radian.
-			rad = angles / 2 / Math.PI;
+			rad = angles / 2.0 / Math.PI;
 
 			// Loop through all locations of target image...
 			for (rowi = 0.5; rowi < 21.0; rowi += 1.0)
@@ -392,10 +392,8 @@ namespace Nordevan.Chars
 						yyy = (Math.Cos(rax + rotd) * mag) + midr;
 					
 						// get X Y Positions... (floor'd downwards to integer positions)
-						checkcol = (int) xxx;
-						// Casting to int truncates toward zero, so values between -1 and 0 become
-						// 0 and take the edge pixel instead of the background.
-						checkrow = (int) yyy;
+						checkcol = (int) Math.Floor(xxx);
+						checkrow = (int) Math.Floor(yyy);
 
 						// Check valid X Y position in source, write it if valid...
 						if (checkcol > -1 && checkcol < 24 && checkrow > -1 && checkrow < 21)

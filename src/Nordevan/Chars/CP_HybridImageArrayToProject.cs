@@ -99,10 +99,10 @@ namespace Nordevan.Chars {
 							if(ColourStatsMC4.Data[i, 0] < 8) { //CONSIDER GREYS
 								if(ColourStatsMC4.Data[i, 0] != 0 && ColourStatsMC4.Data[i, 0] != 1) {
 
+                                    if (allGreys && ColourStatsMC4.Data[i, 0] == colrBg) { continue; }
 									//It doesn't make sense to include this one
 									ColourStatsMC4.Data[i, 1] = 0; //This may make winners == 3 again... try to re-calc
 									done = true;
-                                    if (allGreys && ColourStatsMC4.Data[i, 0] == colrBg) { done = false; }
 								}
 							}
 						}
@@ -118,10 +118,10 @@ namespace Nordevan.Chars {
 							for(i = 0; i < 4 && !done; i++) {
 
 								if(ColourStatsMC4.Data[i, 0] < 8) { //CONSIDER GREYS
+                                    if (allGreys && ColourStatsMC4.Data[i, 0] == colrBg) { continue; }
 									//It doesn't make sense to include this one
 									ColourStatsMC4.Data[i, 1] = 0; //This may make winners == 3 again... try to re-calc
 									done = true;
-                                    if (allGreys && ColourStatsMC4.Data[i, 0] == colrBg) { done = false; }
                                 }
 							}
 						}

@@ -170,8 +170,10 @@ namespace Nordevan.Chars
 				{
 					// Decompress gives each tile its own run of characters, so a character can
 					// take its tile's colour without touching other tiles. Duplicates are merged
-					// afterwards, under the new method, so that their colours are compared.
-					this.Decompress( );
+					// afterwards, under the new method, so that their colours are compared. Too
+					// many tile cells for the character limit leave the project as it is.
+					if ( this.Decompress( ) == false )
+						return false;
 					
 					for ( i = 0;  i < tileCount;  i ++ )
 						for ( int a = 0;  a < tileArea;  a ++ )
@@ -219,7 +221,8 @@ namespace Nordevan.Chars
 
 			// Colours move onto the characters first, because Tiles is dropped below.
 			if ( Settings.ColouringMethod == ColouringMethods.PerTile )
-				SwitchColourMethod( ColouringMethods.PerChar, true );
+				if ( SwitchColourMethod( ColouringMethods.PerChar, true ) == false )
+					return false;
 			
 			int tileWidth, tileHeight;
 			tileWidth = Tiles.Width;

@@ -362,8 +362,8 @@ namespace Nordevan.Chars
             if (proj == null) return false;
             // The char-set is checked here even though only tiles are deduplicated.
             if (proj.Chars == null) return false;
-            if (proj.Chars.Count < 2) return false;
             if (proj.Tiles == null) return false;
+            if (proj.Tiles.Count < 2) return false;
 
             int n1, n2;
             int[] translationTable;

@@ -402,7 +402,7 @@ namespace Nordevan.Chars {
 			SOLDENIA_Rect selRect;
 
 			tileBitmap = new Bitmap(imgW, imgH, PixelFormat.Format32bppArgb);
-			Bitmap cellBitmap = new Bitmap(8, 8, PixelFormat.Format32bppArgb);
+			Bitmap cellBitmap = null;
 
 			dm = Graphics.FromImage(tileBitmap);
 			
@@ -434,12 +434,12 @@ namespace Nordevan.Chars {
 					cellBitmap = DrawChar(proj, chrNr, brightChr, matVision);
 					if (cellBitmap != null) {
 						dm.DrawImageUnscaled(cellBitmap, celX, celY);
+						cellBitmap.Dispose();
 					}
 				}
 			}
 
-			// The Graphics object is disposed before returning; the cell bitmaps from DrawChar are
-			// not disposed here.
+			// The Graphics object and the cell bitmaps from DrawChar are disposed before returning.
 			dm.Dispose();
 			return tileBitmap;
 		}
@@ -726,9 +726,7 @@ namespace Nordevan.Chars {
 								//In "Per tile" coloring method, this should be consistent for the whole tile
                                 if (proj.Settings.ColouringMethod == ColouringMethods.PerImage) {
 									colr[3] = proj.Settings.Colr_Chr;
-								} else if (proj.Settings.ColouringMethod == ColouringMethods.PerTile) {
-									// This branch uses proj.Tiles without a null check, unlike the
-									// char lookup above.
+								} else if (proj.Settings.ColouringMethod == ColouringMethods.PerTile && proj.Tiles != null) {
 									colr[3] = proj.Tiles.Items[cellNr].Colour;
 								} else if (proj.Settings.ColouringMethod == ColouringMethods.PerChar) {
 									colr[3] = proj.Chars.Items[chrNr].Colour;

@@ -334,9 +334,9 @@ namespace Nordevan.Chars
 				x = _Width / 2;
 				for (int y = 0; y < _Height; y++)
 				{
-					// The middle column is always reflected as hi-res here, whatever the cell's
-					// colour mode.
-					bool mc = false;
+					// The middle column is reflected in its cell's own colour mode, so multicolour
+					// pixel pairs stay together.
+					bool mc = CellIsMulticolour(x, y, settings);
 					this.Images[y, x].ReflectLR(mc);
 				}
 			}

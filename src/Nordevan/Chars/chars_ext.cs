@@ -44,7 +44,7 @@ namespace Nordevan.Chars
             return cols.Count;
         }
 
-        public static bool CropWholeCells(Bitmap bmp, int cellWidth, int cellHeight)
+        public static bool CropWholeCells(ref Bitmap bmp, int cellWidth, int cellHeight)
         {
             // Crops a source bitmap to a whole number of cells, (i.e. the width a multiple of cellWidth, and same for height), to make it easier to split into cells. The crop happens at the bottom and right side, as it's only in exceptional and rare circumstances you'd consider an upper and left crop anyway.
             if (bmp == null) return false;
@@ -53,8 +53,9 @@ namespace Nordevan.Chars
             // Integer division rounds down to whole cells, e.g. 103x50 with 8x8 cells gives 96x48.
             int newWidth = (bmp.Width / cellWidth) * cellWidth;
             int newHeight = (bmp.Height / cellHeight) * cellHeight;
-            // Clone produces a new bitmap and assigns it only to the parameter, so the caller's
-            // bitmap keeps its original size.
+            // A bitmap smaller than one cell has nothing left to keep.
+            if (newWidth < 1 || newHeight < 1) return false;
+            // Clone produces a new bitmap, which replaces the caller's.
             bmp = bmp.Clone(new Rectangle(0, 0, newWidth, newHeight), PixelFormat.Format32bppArgb);
             return true;
         }
@@ -332,10 +333,9 @@ namespace Nordevan.Chars
             if (tile_a < 0 || tile_a > proj.Tiles.Count - 1) return null;
             if (tile_b < 0 || tile_b > proj.Tiles.Count - 1) return null;
             if (tile_a > tile_b) return null;
-            // The range that is fetched and deleted comes from the tile selection Ca..Cb, not from
-            // tile_a..tile_b; those two are only range-checked.
-            int ca = proj.Tiles.Ca;
-            int cb = proj.Tiles.Cb;
+            // The range that is fetched and deleted is tile_a..tile_b.
+            int ca = tile_a;
+            int cb = tile_b;
             CP_XTileArray res = CP_XTileTransport.Fetch(proj, ca, cb);
             if (proj.Tiles.Delete(ca, cb))
             {
@@ -383,19 +383,18 @@ namespace Nordevan.Chars
             if (tile_n < 0 || tile_n > proj.Tiles.Count - 1) return false;
             if (xtiles.Width != proj.Tiles.Width || xtiles.Height != proj.Tiles.Height) return false;
             if (proj.Tiles.AreDecompressed() == false) return false;
-            // Blanks are inserted at the cursor position Cs, not at tile_n. Decompressing
-            // afterwards restores one char run per tile before the copy.
-            if (proj.Tiles.InsertBlanks(proj.Tiles.Cs, xtiles.Count))
+            // Blanks are inserted at tile_n. Decompressing afterwards restores one char run per
+            // tile before the copy.
+            if (proj.Tiles.InsertBlanks(tile_n, xtiles.Count))
             {
 
                 proj.Decompress();
 
-                int start = proj.Tiles.Cs;
+                int start = tile_n;
 
                 if (proj.Map != null)
                     proj.Map.CorrectDataInsertion(start, xtiles.Count, false);
-                CP_XTileTransport.InstallOver(proj, xtiles, start);
-                return true;
+                return CP_XTileTransport.InstallOver(proj, xtiles, start);
             }
             return false;
         }
