@@ -967,20 +967,24 @@ namespace Nordevan
             {
                 return false;
             }
-
-            // write bytes
-            fs.Seek(0, SeekOrigin.Begin);
-            for (y = 0; y < height; y++)
+            try
             {
-                for (x = 0; x < width; x++)
+                // write bytes
+                fs.Seek(0, SeekOrigin.Begin);
+                for (y = 0; y < height; y++)
                 {
-                    // Only the low 8 bits of each cell are written, one byte per cell in row
-                    // order. A cell value of 300 is saved as 44.
-                    fs.WriteByte((byte)Data[y, x]);
+                    for (x = 0; x < width; x++)
+                    {
+                        // Only the low 8 bits of each cell are written, one byte per cell in row
+                        // order. A cell value of 300 is saved as 44.
+                        fs.WriteByte((byte)Data[y, x]);
+                    }
                 }
             }
-
-            fs.Close();
+            finally
+            {
+                fs.Close();
+            }
             return true;
         }
 

@@ -61,7 +61,7 @@ namespace CharPadGlaze.Tests
         }
 
         [Fact]
-        public void LoadV2_OneByOneTilesWithTileColoursKeepsTheMap()
+        public void LoadV2_OneByOneTilesWithTileColoursKeepsTheMapAndColours()
         {
             List<byte> b = new List<byte> { 67, 84, 77, 2, 11, 12, 13, 14, 1, 1, 2, 0, 1, 0, 1, 0, 1, 1, 0, 0 };
             for (int i = 0; i < 8; i++) { b.Add(0xF0); }
@@ -78,7 +78,9 @@ namespace CharPadGlaze.Tests
             Assert.Null(p.Tiles);
             Assert.Equal(new uint[] { 1, 0 }, new[] { p.Map.Data[0, 0], p.Map.Data[0, 1] });
             Assert.Equal(0x0F, p.Chars.Items[1].Data[7]);
-            Assert.Equal(11, p.Chars.Items[1].Colour);
+            // As in version 4, the tile colours move onto the chars.
+            Assert.Equal(new byte[] { 6, 7 }, p.Chars.Items.Select(c => c.Colour));
+            Assert.Equal(ColouringMethods.PerChar, p.Settings.ColouringMethod);
             Assert.Equal(DisplayModes.MCM, p.Settings.DisplayMode);
         }
 
@@ -136,6 +138,28 @@ namespace CharPadGlaze.Tests
                 Assert.True(Savers[v](TestProjects.MakeTiled(), path));
                 CP_Project back = SavedLoaders[v](path);
                 File.Delete(path);
+                AssertSameTiled(TestProjects.MakeTiled(), back);
+            }
+
+            // A tile name longer than the 32 bytes a name may take is cut, and what follows it
+            // still loads.
+            CP_Project named = TestProjects.MakeTiled();
+            named.Tiles.Items[0].Name = new string('N', 40);
+            named.Tiles.Items[1].Name = "Ledge";
+            for (int v = 1; v < Savers.Length; v++)
+            {
+                string path = TestProjects.TempFile(".ctm");
+                Assert.True(Savers[v](named, path));
+                CP_Project back = SavedLoaders[v](path);
+                List<byte> longer = File.ReadAllBytes(path).ToList();
+                File.Delete(path);
+                Assert.Equal(new[] { new string('N', 32), "Ledge" }, back.Tiles.Items.Select(t => t.Name));
+                AssertSameTiled(TestProjects.MakeTiled(), back);
+
+                // A longer name from elsewhere is read up to its terminator and kept to 33 bytes.
+                longer.InsertRange(longer.IndexOf((byte)'L') + 5, Enumerable.Repeat((byte)'e', 30));
+                back = LoadBytes(SavedLoaders[v], longer);
+                Assert.Equal("Ledge" + new string('e', 28), back.Tiles.Items[1].Name);
                 AssertSameTiled(TestProjects.MakeTiled(), back);
             }
 
@@ -197,6 +221,7 @@ namespace CharPadGlaze.Tests
 
             Assert.True(CP_FileIO_SEUCK.Save(p, path));
             Assert.Equal(9596, new FileInfo(path).Length);
+            Assert.Equal(new byte[] { 0, 66 }, File.ReadAllBytes(path).Take(2));
             CP_Project back = CP_FileIO_SEUCK.Load(path);
             File.Delete(path);
 

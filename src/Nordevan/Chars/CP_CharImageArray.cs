@@ -1122,13 +1122,18 @@ namespace Nordevan.Chars
             return false;
          }
 
-         outStream.Seek(0, SeekOrigin.Begin);
+         try
+         {
+            outStream.Seek(0, SeekOrigin.Begin);
 
-         for (a = 0; a < count; a++)
-            for (b = 0; b < 8; b++)
-               outStream.WriteByte(Items[a].Data[b]);
-
-         outStream.Close();
+            for (a = 0; a < count; a++)
+               for (b = 0; b < 8; b++)
+                  outStream.WriteByte(Items[a].Data[b]);
+         }
+         finally
+         {
+            outStream.Close();
+         }
 
          return true;
       }
@@ -1151,13 +1156,18 @@ namespace Nordevan.Chars
             return false;
          }
 
-         outStream.Seek(0, SeekOrigin.Begin);
+         try
+         {
+            outStream.Seek(0, SeekOrigin.Begin);
 
-         // One attribute byte per image, in index order.
-         for (a = 0; a < count; a++)
-            outStream.WriteByte(Items[a].GetAttributeByte());
-
-         outStream.Close();
+            // One attribute byte per image, in index order.
+            for (a = 0; a < count; a++)
+               outStream.WriteByte(Items[a].GetAttributeByte());
+         }
+         finally
+         {
+            outStream.Close();
+         }
 
          return true;
       }

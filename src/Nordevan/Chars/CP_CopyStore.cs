@@ -87,21 +87,26 @@ namespace Nordevan.Chars
 			try  {  handle = File.Create( TempFileFullPathChars );  }
 			catch  {  return false;  }
 
-			count = this.Chars.Count;
-
-			handle.Seek(0, SeekOrigin.Begin);
-
-			// save each char's image then AB
-			for (n = 0; n < count; n++)
+			try
 			{
-				for (x = 0; x < 8; x++)
-				{
-					handle.WriteByte( this.Chars.Items[n].Data[x] );
-				}
-				handle.WriteByte( this.Chars.Items[n].GetAttributeByte() );
-			}
+				count = this.Chars.Count;
 
-			handle.Close();
+				handle.Seek(0, SeekOrigin.Begin);
+
+				// save each char's image then AB
+				for (n = 0; n < count; n++)
+				{
+					for (x = 0; x < 8; x++)
+					{
+						handle.WriteByte( this.Chars.Items[n].Data[x] );
+					}
+					handle.WriteByte( this.Chars.Items[n].GetAttributeByte() );
+				}
+			}
+			finally
+			{
+				handle.Close();
+			}
 
 			return true;  // success
 		}
@@ -160,48 +165,53 @@ namespace Nordevan.Chars
 			try  {  handle = File.Create( TempFileFullPathTiles );  }
 			catch  {  return false;  }
 
-			handle.Seek(0, SeekOrigin.Begin);
-
-			// count
-			count = XTiles.Count;
-			width = XTiles.Width;
-			height = XTiles.Height;
-			// Header is count as 16-bit little-endian, then width and height as one byte each, so
-			// dimensions above 255 are truncated.
-			handle.WriteByte(  (byte) ( count &0x00FF )  );
-			handle.WriteByte(  (byte) ( (count&0xFF00) >> 8 )  );
-			handle.WriteByte(  (byte) width  );
-			handle.WriteByte(  (byte) height  );
-
-			for (n = 0; n < count; n++)
+			try
 			{
-				// save xtile (chars, attribute)
-				for (y = 0; y < height; y++)
-				{
-					for (x = 0; x < width; x++)
-					{
-						for (data = 0; data < 8; data++)
-						{
-							handle.WriteByte(  XTiles.Items[n].Images[y, x].Data[data]  );
-						}
-						handle.WriteByte(  XTiles.Items[n].Images[y, x].GetAttributeByte()  );
-					}
-				}
-				// colour
-				handle.WriteByte(  XTiles.Items[n].Colour  );
-				// tag
-				handle.WriteByte(  XTiles.Items[n].Tag  );
-				// name
-				ca = XTiles.Items[n].Name.ToCharArray();
-				// Each name character is cut to one byte, followed by a zero terminator.
-				for (y = 0; y < ca.Length; y++)
-				{
-					handle.WriteByte( (byte) ca[y] );
-				}
-				handle.WriteByte( 0 );
-			}
+				handle.Seek(0, SeekOrigin.Begin);
 
-			handle.Close();
+				// count
+				count = XTiles.Count;
+				width = XTiles.Width;
+				height = XTiles.Height;
+				// Header is count as 16-bit little-endian, then width and height as one byte each, so
+				// dimensions above 255 are truncated.
+				handle.WriteByte(  (byte) ( count &0x00FF )  );
+				handle.WriteByte(  (byte) ( (count&0xFF00) >> 8 )  );
+				handle.WriteByte(  (byte) width  );
+				handle.WriteByte(  (byte) height  );
+
+				for (n = 0; n < count; n++)
+				{
+					// save xtile (chars, attribute)
+					for (y = 0; y < height; y++)
+					{
+						for (x = 0; x < width; x++)
+						{
+							for (data = 0; data < 8; data++)
+							{
+								handle.WriteByte(  XTiles.Items[n].Images[y, x].Data[data]  );
+							}
+							handle.WriteByte(  XTiles.Items[n].Images[y, x].GetAttributeByte()  );
+						}
+					}
+					// colour
+					handle.WriteByte(  XTiles.Items[n].Colour  );
+					// tag
+					handle.WriteByte(  XTiles.Items[n].Tag  );
+					// name
+					ca = XTiles.Items[n].Name.ToCharArray();
+					// Each name character is cut to one byte, followed by a zero terminator.
+					for (y = 0; y < ca.Length; y++)
+					{
+						handle.WriteByte( (byte) ca[y] );
+					}
+					handle.WriteByte( 0 );
+				}
+			}
+			finally
+			{
+				handle.Close();
+			}
 
 			return true;  // success
 		}
@@ -303,25 +313,30 @@ namespace Nordevan.Chars
 			try  {  handle = File.Create( TempFileFullPathMap );  }
 			catch  {  return false;  }
 
-			handle.Seek(0, SeekOrigin.Begin);
-
-			width = MapRegion.Width;
-			height = MapRegion.Height;
-			// Width and height are 16-bit little-endian, and each cell keeps only its low 16 bits.
-			handle.WriteByte(  (byte) ( width & 0x00FF )  );
-			handle.WriteByte(  (byte) ( (width & 0xFF00) >> 8 )  );
-			handle.WriteByte(  (byte) ( height & 0x00FF )  );
-			handle.WriteByte(  (byte) ( (height & 0xFF00) >> 8 )  );
-			for (y = 0; y < height; y++)
+			try
 			{
-				for (x = 0; x < width; x++)
+				handle.Seek(0, SeekOrigin.Begin);
+
+				width = MapRegion.Width;
+				height = MapRegion.Height;
+				// Width and height are 16-bit little-endian, and each cell keeps only its low 16 bits.
+				handle.WriteByte(  (byte) ( width & 0x00FF )  );
+				handle.WriteByte(  (byte) ( (width & 0xFF00) >> 8 )  );
+				handle.WriteByte(  (byte) ( height & 0x00FF )  );
+				handle.WriteByte(  (byte) ( (height & 0xFF00) >> 8 )  );
+				for (y = 0; y < height; y++)
 				{
-					handle.WriteByte(   (byte)(  MapRegion.Data[y, x] & 0x00FF  )   );
-					handle.WriteByte(   (byte)(  (MapRegion.Data[y, x] & 0xFF00) >> 8  )   );
+					for (x = 0; x < width; x++)
+					{
+						handle.WriteByte(   (byte)(  MapRegion.Data[y, x] & 0x00FF  )   );
+						handle.WriteByte(   (byte)(  (MapRegion.Data[y, x] & 0xFF00) >> 8  )   );
+					}
 				}
 			}
-
-			handle.Close();
+			finally
+			{
+				handle.Close();
+			}
 
 			return true;  // success
 		}

@@ -113,11 +113,13 @@ namespace Nordevan.Chars
             // tcolr
             if (header[8] == 1)
             {
-                // Without tiles the colour bytes are still consumed, as the tile cells are above.
+                // As in version 4, with 1x1 tiles each tile is a char (and there is no tile set),
+                // so tile colours are copied onto the chars.
                 for (l = 0; l < x; l++)
                 {
-                    if (p.Tiles != null) p.Tiles.Items[l].Colour = (byte)f.ReadByte();
-                    else f.ReadByte();
+                    n = f.ReadByte();
+                    if (p.Tiles != null) p.Tiles.Items[l].Colour = (byte)n;
+                    if (k == 1) p.Chars.Items[l].Colour = (byte)n;
                 }
             }
 

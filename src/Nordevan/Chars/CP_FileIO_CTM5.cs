@@ -252,148 +252,157 @@ namespace Nordevan.Chars
             {
                 return false;
             }    
-            
-            file.Seek(0, SeekOrigin.Begin);
-            proj.CorrectDataMax();
 
-
-            /* Write Header */
-            file.WriteByte(0x43); //CTM
-            file.WriteByte(0x54);
-            file.WriteByte(0x4D);
-            file.WriteByte(5); //Version Major
-
-            file.WriteByte(proj.Settings.Colr_Bg1);
-            file.WriteByte(proj.Settings.Colr_Bg2Mc1);
-            file.WriteByte(proj.Settings.Colr_Bg3Mc2);
-            file.WriteByte(proj.Settings.Colr_Chr);
-            file.WriteByte((byte)proj.Settings.ColouringMethod);
-
-            //Feature flags
-            byteMask = 0;
-            if (proj.Tiles != null)
+            try
             {
-                byteMask++;
-                // Bit 1 is set only with tiles, and then the tile cell data is omitted.
-                if (proj.Tiles.AreDecompressed() == true) { byteMask += 2; }
-            }
-            if (proj.Settings.DisplayMode == DisplayModes.MCM) { byteMask += 0x04; }
-
-            file.WriteByte(byteMask);
+                file.Seek(0, SeekOrigin.Begin);
+                proj.CorrectDataMax();
 
 
+                /* Write Header */
+                file.WriteByte(0x43); //CTM
+                file.WriteByte(0x54);
+                file.WriteByte(0x4D);
+                file.WriteByte(5); //Version Major
 
+                file.WriteByte(proj.Settings.Colr_Bg1);
+                file.WriteByte(proj.Settings.Colr_Bg2Mc1);
+                file.WriteByte(proj.Settings.Colr_Bg3Mc2);
+                file.WriteByte(proj.Settings.Colr_Chr);
+                file.WriteByte((byte)proj.Settings.ColouringMethod);
 
-            // The header holds every count and dimension, so Load can check the file size before
-            // reading any data.
-            file.WriteByte((byte)((proj.Chars.Count - 1) & 0x00ff)); //(max + 1) number of char images
-            file.WriteByte((byte)(((proj.Chars.Count - 1) & 0xff00) >> 8));
-
-            if (proj.Tiles != null)
-            {
-                file.WriteByte((byte)((proj.Tiles.Count - 1) & 0x00ff)); //(max + 1) number of tiles
-                file.WriteByte((byte)(((proj.Tiles.Count - 1) & 0xff00) >> 8));
-
-                file.WriteByte((byte)proj.Tiles.Width);
-                file.WriteByte((byte)proj.Tiles.Height);
-            }
-            else
-            {
-                // Without tiles the header still writes one tile and a 1x1 size as placeholders;
-                // the cleared tiles flag makes Load ignore them.
-                file.WriteByte(0);
-                file.WriteByte(0);
-
-                file.WriteByte(1);
-                file.WriteByte(1);
-            }
-
-            file.WriteByte((byte)(proj.Map.Width & 0x00ff));
-            file.WriteByte((byte)((proj.Map.Width & 0xff00) >> 8));
-            
-            file.WriteByte((byte)(proj.Map.Height & 0x00ff));
-            file.WriteByte((byte)((proj.Map.Height & 0xff00) >> 8));
-
-            /* Write Data */
-            /* Char data */
-            charCount = proj.Chars.Count;
-
-            for (idx = 0; idx < charCount; ++idx)
-            {
-                for (idx2 = 0; idx2 < 8; ++idx2)
+                //Feature flags
+                byteMask = 0;
+                if (proj.Tiles != null)
                 {
-                    file.WriteByte(proj.Chars.Items[idx].Data[idx2]);
+                    byteMask++;
+                    // Bit 1 is set only with tiles, and then the tile cell data is omitted.
+                    if (proj.Tiles.AreDecompressed() == true) { byteMask += 2; }
                 }
-            }
+                if (proj.Settings.DisplayMode == DisplayModes.MCM) { byteMask += 0x04; }
 
-            /* Char Attributes */
-            if (proj.Settings.ColouringMethod == ColouringMethods.PerChar) 
-            { 
-            }
-            else
-            {
-                // As in CTM6, this resets colours in the live project whenever colouring is not
-                // per char.
-                proj.Chars.ResetColours();
-            }
+                file.WriteByte(byteMask);
 
-            for (idx = 0; idx < charCount; ++idx)
-            {
-                file.WriteByte(proj.Chars.Items[idx].GetAttributeByte());
-            }
 
-            /* Tile Data... */
-            if (proj.Tiles != null)
-            {
-                tileCount = proj.Tiles.Count;
-                tileWidth = proj.Tiles.Width;
-                tileHeight = proj.Tiles.Height;
-                // When the tiles are decompressed, their cells are skipped, matching the
-                // decompressed flag written in the header.
-                if (proj.Tiles.AreDecompressed() == false)
+
+
+                // The header holds every count and dimension, so Load can check the file size before
+                // reading any data.
+                file.WriteByte((byte)((proj.Chars.Count - 1) & 0x00ff)); //(max + 1) number of char images
+                file.WriteByte((byte)(((proj.Chars.Count - 1) & 0xff00) >> 8));
+
+                if (proj.Tiles != null)
                 {
-                    for (idx = 0; idx < tileCount; ++idx)
+                    file.WriteByte((byte)((proj.Tiles.Count - 1) & 0x00ff)); //(max + 1) number of tiles
+                    file.WriteByte((byte)(((proj.Tiles.Count - 1) & 0xff00) >> 8));
+
+                    file.WriteByte((byte)proj.Tiles.Width);
+                    file.WriteByte((byte)proj.Tiles.Height);
+                }
+                else
+                {
+                    // Without tiles the header still writes one tile and a 1x1 size as placeholders;
+                    // the cleared tiles flag makes Load ignore them.
+                    file.WriteByte(0);
+                    file.WriteByte(0);
+
+                    file.WriteByte(1);
+                    file.WriteByte(1);
+                }
+
+                file.WriteByte((byte)(proj.Map.Width & 0x00ff));
+                file.WriteByte((byte)((proj.Map.Width & 0xff00) >> 8));
+            
+                file.WriteByte((byte)(proj.Map.Height & 0x00ff));
+                file.WriteByte((byte)((proj.Map.Height & 0xff00) >> 8));
+
+                /* Write Data */
+                /* Char data */
+                charCount = proj.Chars.Count;
+
+                for (idx = 0; idx < charCount; ++idx)
+                {
+                    for (idx2 = 0; idx2 < 8; ++idx2)
                     {
-                        for (idx3 = 0; idx3 < tileHeight; ++idx3)
+                        file.WriteByte(proj.Chars.Items[idx].Data[idx2]);
+                    }
+                }
+
+                /* Char Attributes */
+                if (proj.Settings.ColouringMethod == ColouringMethods.PerChar) 
+                { 
+                }
+                else
+                {
+                    // As in CTM6, this resets colours in the live project whenever colouring is not
+                    // per char.
+                    proj.Chars.ResetColours();
+                }
+
+                for (idx = 0; idx < charCount; ++idx)
+                {
+                    file.WriteByte(proj.Chars.Items[idx].GetAttributeByte());
+                }
+
+                /* Tile Data... */
+                if (proj.Tiles != null)
+                {
+                    tileCount = proj.Tiles.Count;
+                    tileWidth = proj.Tiles.Width;
+                    tileHeight = proj.Tiles.Height;
+                    // When the tiles are decompressed, their cells are skipped, matching the
+                    // decompressed flag written in the header.
+                    if (proj.Tiles.AreDecompressed() == false)
+                    {
+                        for (idx = 0; idx < tileCount; ++idx)
                         {
-                            for (idx2 = 0; idx2 < tileWidth; ++idx2)
+                            for (idx3 = 0; idx3 < tileHeight; ++idx3)
                             {
-                                //NOTE: This foolish writing because VB6
-                                //versions of CharPad read this data the wrong way round...
-                                file.WriteByte((byte)(proj.Tiles.Items[idx].Data[idx3, idx2] & 0x00ff));
-                                file.WriteByte((byte)((proj.Tiles.Items[idx].Data[idx3, idx2] & 0xff00) >> 8));
+                                for (idx2 = 0; idx2 < tileWidth; ++idx2)
+                                {
+                                    //NOTE: This foolish writing because VB6
+                                    //versions of CharPad read this data the wrong way round...
+                                    file.WriteByte((byte)(proj.Tiles.Items[idx].Data[idx3, idx2] & 0x00ff));
+                                    file.WriteByte((byte)((proj.Tiles.Items[idx].Data[idx3, idx2] & 0xff00) >> 8));
+                                }
                             }
                         }
                     }
-                }
 
-                if (proj.Settings.ColouringMethod == ColouringMethods.PerTile)
-                {
-                    for (idx = 0; idx < tileCount; ++idx)
+                    if (proj.Settings.ColouringMethod == ColouringMethods.PerTile)
                     {
-                        file.WriteByte(proj.Tiles.Items[idx].Colour);
+                        for (idx = 0; idx < tileCount; ++idx)
+                        {
+                            file.WriteByte(proj.Tiles.Items[idx].Colour);
+                        }
                     }
                 }
-            }
             
-            /* Map data */
-            if (proj.Map != null)
+                /* Map data */
+                if (proj.Map != null)
+                {
+                    mapWidth = proj.Map.Width;
+                    mapHeight = proj.Map.Height;
+                    for (idx3 = 0; idx3 < mapHeight; ++idx3)
+                    {
+                        for (idx2 = 0; idx2 < mapWidth; ++idx2)
+                        {
+                            file.WriteByte((byte)(proj.Map.Data[idx3, idx2] & 0x00ff));
+                            file.WriteByte((byte)((proj.Map.Data[idx3, idx2] & 0xff00) >> 8));
+                        }
+                    }
+                }
+            
+                proj.FilePath = String.Copy(path);
+            }
+            catch
             {
-                mapWidth = proj.Map.Width;
-                mapHeight = proj.Map.Height;
-                for (idx3 = 0; idx3 < mapHeight; ++idx3)
-                {
-                    for (idx2 = 0; idx2 < mapWidth; ++idx2)
-                    {
-                        file.WriteByte((byte)(proj.Map.Data[idx3, idx2] & 0x00ff));
-                        file.WriteByte((byte)((proj.Map.Data[idx3, idx2] & 0xff00) >> 8));
-                    }
-                }
+                return false;
             }
-            
-            proj.FilePath = String.Copy(path);
-            
-            file.Close();
+            finally
+            {
+                file.Close();
+            }
             return true;
         }
     } //End of CP_FileIO_CTM5

@@ -256,18 +256,17 @@ namespace Nordevan.Chars
                     
                     //One-by-one loading while looking for terminating 0
                     idx2 = 0;
-                    // Reads stop at a 0 terminator or after 33 non-zero bytes. A 33-character name
-                    // leaves its terminator unread, so the next name begins with that 0 and is
-                    // read as empty.
+                    // Reads stop at the 0 terminator (or the end of the file); only the first 33
+                    // bytes of a longer name are kept.
                     do
                     {
                         bOp = (byte)file.ReadByte();
-                        if (bOp != 0)
+                        if (bOp != 0 && idx2 < 33)
                         {
                             byteName[idx2++] = bOp;
                         }
                     }
-                    while (bOp != 0 && idx2 < 33);
+                    while (bOp != 0 && file.Position < file.Length);
 
                     // Bytes are decoded with the system ANSI code page, and Trim removes the space
                     // padding.
@@ -388,189 +387,196 @@ namespace Nordevan.Chars
             FileStream file;
             try
             {
-                // File.Create truncates any existing file. Exceptions thrown after this point
-                // leave a partial file behind.
+                // File.Create truncates any existing file. A failed write after this point
+                // returns false and leaves a partial file behind.
                 file = File.Create(path);
             }
             catch
             {
                 return false;
             }    
-            
-            file.Seek(0, SeekOrigin.Begin);
-            // CorrectDataMax runs before any data is written, so the values saved are the
-            // corrected ones.
-            proj.CorrectDataMax();
+
+            try
+            {
+                file.Seek(0, SeekOrigin.Begin);
+                // CorrectDataMax runs before any data is written, so the values saved are the
+                // corrected ones.
+                proj.CorrectDataMax();
 
                         
-            /* Write Header */
-            file.WriteByte(0x43); //CTM
-            file.WriteByte(0x54);
-            file.WriteByte(0x4D);
-            file.WriteByte(6); //Version Major
+                /* Write Header */
+                file.WriteByte(0x43); //CTM
+                file.WriteByte(0x54);
+                file.WriteByte(0x4D);
+                file.WriteByte(6); //Version Major
 
-            file.WriteByte(proj.Settings.Colr_Bg1);
-            file.WriteByte(proj.Settings.Colr_Bg2Mc1);
-            file.WriteByte(proj.Settings.Colr_Bg3Mc2);
-            file.WriteByte(proj.Settings.Colr_Chr);
-            // The enum is written as its raw value, and Load expects 0 = PerMap, 1 = PerTile, 2 =
-            // PerChar.
-            file.WriteByte((byte)proj.Settings.ColouringMethod);
+                file.WriteByte(proj.Settings.Colr_Bg1);
+                file.WriteByte(proj.Settings.Colr_Bg2Mc1);
+                file.WriteByte(proj.Settings.Colr_Bg3Mc2);
+                file.WriteByte(proj.Settings.Colr_Chr);
+                // The enum is written as its raw value, and Load expects 0 = PerMap, 1 = PerTile, 2 =
+                // PerChar.
+                file.WriteByte((byte)proj.Settings.ColouringMethod);
 
 
-            //Feature flags
-            byteMask = 0;
-            // Bit 0 = multicolour, bit 1 = tiles present; this must match the flag bits read in
-            // Load.
-            if (proj.Settings.DisplayMode == DisplayModes.MCM) { byteMask++; }
-            if (proj.Tiles != null) { byteMask += 0x02; }
+                //Feature flags
+                byteMask = 0;
+                // Bit 0 = multicolour, bit 1 = tiles present; this must match the flag bits read in
+                // Load.
+                if (proj.Settings.DisplayMode == DisplayModes.MCM) { byteMask++; }
+                if (proj.Tiles != null) { byteMask += 0x02; }
 
-            file.WriteByte(byteMask);
+                file.WriteByte(byteMask);
 
-            //BUILD CHARS
+                //BUILD CHARS
 
-            //Write Char Data (218a)
-            if (proj.Chars != null)
-            {
-                charCount = proj.Chars.Count;
-                file.WriteByte(firstMarker);
-
-                /* Char Data */
-                file.WriteByte(subMarker++);
-                // Count minus one keeps 65536 within 16 bits; larger counts would be truncated by
-                // the masks.
-                file.WriteByte((byte)((charCount - 1) & 0x00ff)); //(max + 1) number of char images
-                file.WriteByte((byte)(((charCount - 1) & 0xff00) >> 8));
-
-                for (idx = 0; idx < charCount; ++idx)
+                //Write Char Data (218a)
+                if (proj.Chars != null)
                 {
-                    for (idx2 = 0; idx2 < 8; ++idx2)
+                    charCount = proj.Chars.Count;
+                    file.WriteByte(firstMarker);
+
+                    /* Char Data */
+                    file.WriteByte(subMarker++);
+                    // Count minus one keeps 65536 within 16 bits; larger counts would be truncated by
+                    // the masks.
+                    file.WriteByte((byte)((charCount - 1) & 0x00ff)); //(max + 1) number of char images
+                    file.WriteByte((byte)(((charCount - 1) & 0xff00) >> 8));
+
+                    for (idx = 0; idx < charCount; ++idx)
                     {
-                        file.WriteByte(proj.Chars.Items[idx].Data[idx2]);
-                    }
-                }
-
-                file.WriteByte(firstMarker);
-                file.WriteByte(subMarker++);
-
-                // Unless colouring is per char, the character colours in the project are reset
-                // before the attribute bytes are written. This changes the project being saved,
-                // not only the file.
-                if (proj.Settings.ColouringMethod != ColouringMethods.PerChar)
-                {
-                    proj.Chars.ResetColours();
-                }
-                
-                //Char Attributes
-                for (idx = 0; idx < charCount; ++idx)
-                {
-                    file.WriteByte(proj.Chars.Items[idx].GetAttributeByte());
-                }
-            }
-
-            //BUILD COLOURS / TILES
-            if (proj.Tiles != null)
-            {
-                tileCount = proj.Tiles.Count;
-                tileWidth = proj.Tiles.Width;
-                tileHeight = proj.Tiles.Height;
-
-                //Write tile data (218c)
-                file.WriteByte(firstMarker);
-                file.WriteByte(subMarker++);
-
-                file.WriteByte((byte)((tileCount - 1) & 0x00ff)); //(max + 1) number of tiles
-                file.WriteByte((byte)(((tileCount - 1) & 0xff00) >> 8));
-
-                file.WriteByte((byte)proj.Tiles.Width);
-                file.WriteByte((byte)proj.Tiles.Height);
-
-                //Write data here
-                for (idx = 0; idx < tileCount; ++idx)
-                {
-                    for (idx3 = 0; idx3 < tileHeight; ++idx3)
-                    {
-                        for (idx2 = 0; idx2 < tileWidth; ++idx2)
+                        for (idx2 = 0; idx2 < 8; ++idx2)
                         {
-                            // Only the low 16 bits of each cell are stored, so a value above 65535
-                            // would lose its upper bits.
-                            file.WriteByte((byte)(proj.Tiles.Items[idx].Data[idx3, idx2] & 0x00ff));
-                            file.WriteByte((byte)((proj.Tiles.Items[idx].Data[idx3, idx2] & 0xff00) >> 8));
+                            file.WriteByte(proj.Chars.Items[idx].Data[idx2]);
                         }
                     }
+
+                    file.WriteByte(firstMarker);
+                    file.WriteByte(subMarker++);
+
+                    // Unless colouring is per char, the character colours in the project are reset
+                    // before the attribute bytes are written. This changes the project being saved,
+                    // not only the file.
+                    if (proj.Settings.ColouringMethod != ColouringMethods.PerChar)
+                    {
+                        proj.Chars.ResetColours();
+                    }
+                
+                    //Char Attributes
+                    for (idx = 0; idx < charCount; ++idx)
+                    {
+                        file.WriteByte(proj.Chars.Items[idx].GetAttributeByte());
+                    }
                 }
 
-                //Colour data if required
-                if (proj.Settings.ColouringMethod == ColouringMethods.PerTile)
+                //BUILD COLOURS / TILES
+                if (proj.Tiles != null)
                 {
+                    tileCount = proj.Tiles.Count;
+                    tileWidth = proj.Tiles.Width;
+                    tileHeight = proj.Tiles.Height;
+
+                    //Write tile data (218c)
+                    file.WriteByte(firstMarker);
+                    file.WriteByte(subMarker++);
+
+                    file.WriteByte((byte)((tileCount - 1) & 0x00ff)); //(max + 1) number of tiles
+                    file.WriteByte((byte)(((tileCount - 1) & 0xff00) >> 8));
+
+                    file.WriteByte((byte)proj.Tiles.Width);
+                    file.WriteByte((byte)proj.Tiles.Height);
+
+                    //Write data here
+                    for (idx = 0; idx < tileCount; ++idx)
+                    {
+                        for (idx3 = 0; idx3 < tileHeight; ++idx3)
+                        {
+                            for (idx2 = 0; idx2 < tileWidth; ++idx2)
+                            {
+                                // Only the low 16 bits of each cell are stored, so a value above 65535
+                                // would lose its upper bits.
+                                file.WriteByte((byte)(proj.Tiles.Items[idx].Data[idx3, idx2] & 0x00ff));
+                                file.WriteByte((byte)((proj.Tiles.Items[idx].Data[idx3, idx2] & 0xff00) >> 8));
+                            }
+                        }
+                    }
+
+                    //Colour data if required
+                    if (proj.Settings.ColouringMethod == ColouringMethods.PerTile)
+                    {
+                        file.WriteByte(firstMarker);
+                        file.WriteByte(subMarker++);
+
+                        for (idx = 0; idx < tileCount; ++idx)
+                        {
+                            file.WriteByte(proj.Tiles.Items[idx].Colour);
+                        }
+                    }
+
+                    //Tag data (218e)
                     file.WriteByte(firstMarker);
                     file.WriteByte(subMarker++);
 
                     for (idx = 0; idx < tileCount; ++idx)
                     {
-                        file.WriteByte(proj.Tiles.Items[idx].Colour);
+                        file.WriteByte(proj.Tiles.Items[idx].Tag);
                     }
-                }
 
-                //Tag data (218e)
-                file.WriteByte(firstMarker);
-                file.WriteByte(subMarker++);
+                    //NAME data (218f)
+                    file.WriteByte(firstMarker);
+                    file.WriteByte(subMarker++);
 
-                for (idx = 0; idx < tileCount; ++idx)
-                {
-                    file.WriteByte(proj.Tiles.Items[idx].Tag);
-                }
-
-                //NAME data (218f)
-                file.WriteByte(firstMarker);
-                file.WriteByte(subMarker++);
-
-                for (idx = 0; idx < tileCount; ++idx)
-                {
-                    // Each char is cast straight to a byte, so characters outside one byte lose
-                    // their upper bits. Names longer than 33 characters do not read back as
-                    // written.
-                    char[] arr = proj.Tiles.Items[idx].Name.ToCharArray();
-                    for (idx2 = 0; idx2 < arr.Length; ++idx2)
+                    for (idx = 0; idx < tileCount; ++idx)
                     {
-                        file.WriteByte((byte)arr[idx2]);
+                        // Names are encoded as Load decodes them, and at most 32 bytes are written.
+                        byte[] arr = Encoding.Default.GetBytes(proj.Tiles.Items[idx].Name);
+                        for (idx2 = 0; idx2 < arr.Length && idx2 < 32; ++idx2)
+                        {
+                            file.WriteByte(arr[idx2]);
+                        }
+
+                        // A 0 byte ends each name, so a name must not contain one.
+                        file.WriteByte(0);
                     }
-
-                    // A 0 byte ends each name, so a name must not contain one.
-                    file.WriteByte(0);
-                }
-            }//HasTiles
+                }//HasTiles
 
 
-            //BUILD MAP
-            if (proj.Map != null)
-            {
-                mapWidth = proj.Map.Width;
-                mapHeight = proj.Map.Height;
-
-                //Write Map data (218g)
-                file.WriteByte(firstMarker);
-                file.WriteByte(subMarker++);
-
-                file.WriteByte((byte)(mapWidth & 0x00ff));
-                file.WriteByte((byte)((mapWidth & 0xff00) >> 8));
-
-                file.WriteByte((byte)(mapHeight & 0x00ff));
-                file.WriteByte((byte)((mapHeight & 0xff00) >> 8));
-
-                for (idx3 = 0; idx3 < mapHeight; ++idx3)
+                //BUILD MAP
+                if (proj.Map != null)
                 {
-                    for (idx2 = 0; idx2 < mapWidth; ++idx2)
+                    mapWidth = proj.Map.Width;
+                    mapHeight = proj.Map.Height;
+
+                    //Write Map data (218g)
+                    file.WriteByte(firstMarker);
+                    file.WriteByte(subMarker++);
+
+                    file.WriteByte((byte)(mapWidth & 0x00ff));
+                    file.WriteByte((byte)((mapWidth & 0xff00) >> 8));
+
+                    file.WriteByte((byte)(mapHeight & 0x00ff));
+                    file.WriteByte((byte)((mapHeight & 0xff00) >> 8));
+
+                    for (idx3 = 0; idx3 < mapHeight; ++idx3)
                     {
-                        file.WriteByte((byte)(proj.Map.Data[idx3, idx2] & 0x00ff));
-                        file.WriteByte((byte)((proj.Map.Data[idx3, idx2] & 0xff00) >> 8));
+                        for (idx2 = 0; idx2 < mapWidth; ++idx2)
+                        {
+                            file.WriteByte((byte)(proj.Map.Data[idx3, idx2] & 0x00ff));
+                            file.WriteByte((byte)((proj.Map.Data[idx3, idx2] & 0xff00) >> 8));
+                        }
                     }
                 }
+            
+                proj.FilePath = String.Copy(path);
             }
-            
-            proj.FilePath = String.Copy(path);
-            
-            file.Close();
+            catch
+            {
+                return false;
+            }
+            finally
+            {
+                file.Close();
+            }
             return true;
         }
     } //End of CP_FileIO_CTM6

@@ -121,12 +121,14 @@ namespace Nordevan.Chars
                 {
                     for (l = 0; l < asc.Length; l++) { asc[l] = 0x20; }
                     l = 0;
+                    // Reads stop at the 0 terminator (or the end of the file); only the first 33
+                    // bytes of a longer name are kept.
                     do
                     {
                         nameByte = (byte)fs.ReadByte (); 
-                        if (nameByte != 0x00) { asc[l++] = nameByte; }
+                        if (nameByte != 0x00 && l < 33) { asc[l++] = nameByte; }
                     }
-                    while ((nameByte != 0x00) && (l < 33));
+                    while ((nameByte != 0x00) && (fs.Position < fs.Length));
                     tiles.Items[j].Name = Encoding.Default.GetString (asc).Trim ();
                 }
             }
@@ -226,144 +228,153 @@ namespace Nordevan.Chars
             {
                 return false;
             }
-            fs.Seek(0, SeekOrigin.Begin);
-            // Called before anything is written, so the counts and sizes read below are the
-            // corrected ones.
-            proj.CorrectDataMax();
-            //Header (bytes 0 to 12 inc.)
-            fs.WriteByte(0x43);                     //'C'
-            fs.WriteByte(0x54);                     //'T'
-            fs.WriteByte(0x4D);                     //'M'
-            fs.WriteByte(0x07);                     //Version
-            fs.WriteByte(proj.Settings.Colr_Bg1);
-            fs.WriteByte(proj.Settings.Colr_Bg2Mc1);
-            fs.WriteByte(proj.Settings.Colr_Bg3Mc2);
-            fs.WriteByte(proj.Settings.Colr_Bg4);
-            fs.WriteByte(proj.Settings.Colr_Chr);
-            // The enum values must stay 0, 1 and 2 in the order Load decodes them.
-            fs.WriteByte((byte)proj.Settings.ColouringMethod);
-            fs.WriteByte((byte)proj.Settings.DisplayMode);
-            cd = 0x00;
-            // The flags byte tells Load whether a tile block follows, so it must match the
-            // proj.Tiles check below.
-            if (proj.Tiles != null) { cd++; }
-            fs.WriteByte(cd);
-            //char set
-            if (proj.Chars != null)
+            try
             {
-                quant_chars = (int)proj.Chars.Count;
-                fs.WriteByte(ha);
-                // Each block's second byte is a running number starting at 0xB0. Load skips it.
-                fs.WriteByte(hb++);
-                // Stored as count minus one, low byte first. For example, 256 chars are written as
-                // FF 00.
-                fs.WriteByte((byte)((quant_chars - 1) & 0xFF));
-                fs.WriteByte((byte)(((quant_chars - 1) & 0xFF00) >> 8));
-                for (j = 0; j < quant_chars; j++)
+                fs.Seek(0, SeekOrigin.Begin);
+                // Called before anything is written, so the counts and sizes read below are the
+                // corrected ones.
+                proj.CorrectDataMax();
+                //Header (bytes 0 to 12 inc.)
+                fs.WriteByte(0x43);                     //'C'
+                fs.WriteByte(0x54);                     //'T'
+                fs.WriteByte(0x4D);                     //'M'
+                fs.WriteByte(0x07);                     //Version
+                fs.WriteByte(proj.Settings.Colr_Bg1);
+                fs.WriteByte(proj.Settings.Colr_Bg2Mc1);
+                fs.WriteByte(proj.Settings.Colr_Bg3Mc2);
+                fs.WriteByte(proj.Settings.Colr_Bg4);
+                fs.WriteByte(proj.Settings.Colr_Chr);
+                // The enum values must stay 0, 1 and 2 in the order Load decodes them.
+                fs.WriteByte((byte)proj.Settings.ColouringMethod);
+                fs.WriteByte((byte)proj.Settings.DisplayMode);
+                cd = 0x00;
+                // The flags byte tells Load whether a tile block follows, so it must match the
+                // proj.Tiles check below.
+                if (proj.Tiles != null) { cd++; }
+                fs.WriteByte(cd);
+                //char set
+                if (proj.Chars != null)
                 {
-                    for (i = 0; i < 8; i++)
+                    quant_chars = (int)proj.Chars.Count;
+                    fs.WriteByte(ha);
+                    // Each block's second byte is a running number starting at 0xB0. Load skips it.
+                    fs.WriteByte(hb++);
+                    // Stored as count minus one, low byte first. For example, 256 chars are written as
+                    // FF 00.
+                    fs.WriteByte((byte)((quant_chars - 1) & 0xFF));
+                    fs.WriteByte((byte)(((quant_chars - 1) & 0xFF00) >> 8));
+                    for (j = 0; j < quant_chars; j++)
                     {
-                        fs.WriteByte(proj.Chars.Items[j].Data[i]);
-                    }
-                }
-                fs.WriteByte(ha);
-                fs.WriteByte(hb++);
-                // When colour is not per char, the char colours are reset in the project itself,
-                // not just in the file.
-                if (proj.Settings.ColouringMethod != ColouringMethods.PerChar)
-                {
-                    proj.Chars.ResetColours();
-                }
-                for (j = 0; j < quant_chars; j++)
-                {
-                    fs.WriteByte(proj.Chars.Items[j].GetAttributeByte());
-                }
-            }
-            //tile set
-            if (proj.Tiles != null)
-            {
-                quant_tiles = (int)proj.Tiles.Count;
-                tilewidth = proj.Tiles.Width;
-                tilehight = proj.Tiles.Height;
-                fs.WriteByte(ha);
-                fs.WriteByte(hb++);
-                fs.WriteByte((byte)((quant_tiles - 1) & 0xFF));
-                fs.WriteByte((byte)(((quant_tiles - 1) & 0xFF00) >> 8));
-                fs.WriteByte((byte)(proj.Tiles.Width));//width of tiles
-                fs.WriteByte((byte)(proj.Tiles.Height));//hight of tiles
-                for (j = 0; j < quant_tiles; j++)
-                {
-                    for (q = 0; q < tilehight; q++)
-                    {
-                        //vertical
-                        for (l = 0; l < tilewidth; l++)
+                        for (i = 0; i < 8; i++)
                         {
-                            //horizontal
-                            fs.WriteByte((byte)(proj.Tiles.Items[j].Data[q, l] & 0xFF));
-                            // Only the low 16 bits of each cell are written, matching the two
-                            // bytes Load reads back.
-                            fs.WriteByte((byte)((proj.Tiles.Items[j].Data[q, l] & 0xFF00) >> 8));
+                            fs.WriteByte(proj.Chars.Items[j].Data[i]);
                         }
                     }
+                    fs.WriteByte(ha);
+                    fs.WriteByte(hb++);
+                    // When colour is not per char, the char colours are reset in the project itself,
+                    // not just in the file.
+                    if (proj.Settings.ColouringMethod != ColouringMethods.PerChar)
+                    {
+                        proj.Chars.ResetColours();
+                    }
+                    for (j = 0; j < quant_chars; j++)
+                    {
+                        fs.WriteByte(proj.Chars.Items[j].GetAttributeByte());
+                    }
                 }
-                // The colour block is written only in per-tile mode, which is the same condition
-                // Load tests through header[9].
-                if (proj.Settings.ColouringMethod == ColouringMethods.PerTile)
+                //tile set
+                if (proj.Tiles != null)
                 {
+                    quant_tiles = (int)proj.Tiles.Count;
+                    tilewidth = proj.Tiles.Width;
+                    tilehight = proj.Tiles.Height;
+                    fs.WriteByte(ha);
+                    fs.WriteByte(hb++);
+                    fs.WriteByte((byte)((quant_tiles - 1) & 0xFF));
+                    fs.WriteByte((byte)(((quant_tiles - 1) & 0xFF00) >> 8));
+                    fs.WriteByte((byte)(proj.Tiles.Width));//width of tiles
+                    fs.WriteByte((byte)(proj.Tiles.Height));//hight of tiles
+                    for (j = 0; j < quant_tiles; j++)
+                    {
+                        for (q = 0; q < tilehight; q++)
+                        {
+                            //vertical
+                            for (l = 0; l < tilewidth; l++)
+                            {
+                                //horizontal
+                                fs.WriteByte((byte)(proj.Tiles.Items[j].Data[q, l] & 0xFF));
+                                // Only the low 16 bits of each cell are written, matching the two
+                                // bytes Load reads back.
+                                fs.WriteByte((byte)((proj.Tiles.Items[j].Data[q, l] & 0xFF00) >> 8));
+                            }
+                        }
+                    }
+                    // The colour block is written only in per-tile mode, which is the same condition
+                    // Load tests through header[9].
+                    if (proj.Settings.ColouringMethod == ColouringMethods.PerTile)
+                    {
+                        fs.WriteByte(ha);
+                        fs.WriteByte(hb++);
+                        for (j = 0; j < quant_tiles; j++)
+                        {
+                            fs.WriteByte((byte)proj.Tiles.Items[j].Colour);
+                        }
+                    }
                     fs.WriteByte(ha);
                     fs.WriteByte(hb++);
                     for (j = 0; j < quant_tiles; j++)
                     {
-                        fs.WriteByte((byte)proj.Tiles.Items[j].Colour);
+                        fs.WriteByte((byte)proj.Tiles.Items[j].Tag);
                     }
-                }
-                fs.WriteByte(ha);
-                fs.WriteByte(hb++);
-                for (j = 0; j < quant_tiles; j++)
-                {
-                    fs.WriteByte((byte)proj.Tiles.Items[j].Tag);
-                }
-                fs.WriteByte(ha);
-                fs.WriteByte(hb++);
-                for (j = 0; j < quant_tiles; j++)
-                {
-                    char[] asc = proj.Tiles.Items[j].Name.ToCharArray();
-                    for (l = 0; l < asc.Length; l++)
+                    fs.WriteByte(ha);
+                    fs.WriteByte(hb++);
+                    for (j = 0; j < quant_tiles; j++)
                     {
-                        // Each char is cut to its low 8 bits. Load reads names back through
-                        // Encoding.Default.
-                        fs.WriteByte((byte)(asc[l]));
+                        // Names are encoded as Load decodes them, and at most 32 bytes are written.
+                        byte[] asc = Encoding.Default.GetBytes(proj.Tiles.Items[j].Name);
+                        for (l = 0; l < asc.Length && l < 32; l++)
+                        {
+                            fs.WriteByte(asc[l]);
+                        }
+                        // A 0 byte ends each name.
+                        fs.WriteByte(0x00);
                     }
-                    // A 0 byte ends each name.
-                    fs.WriteByte(0x00);
                 }
+                //map
+                if (proj.Map != null)
+                {
+                    mapwidth = (int)proj.Map.Width;
+                    mapheight = (int)proj.Map.Height;
+                    fs.WriteByte(ha);
+                    fs.WriteByte(hb++);
+                    fs.WriteByte((byte)(mapwidth & 0xFF));
+                    fs.WriteByte((byte)((mapwidth & 0xFF00) >> 8));
+                    fs.WriteByte((byte)(mapheight & 0xFF));
+                    fs.WriteByte((byte)((mapheight & 0xFF00) >> 8));
+                    for (j = 0; j < mapheight; j++)
+                    {
+                        //vertical
+                        for (l = 0; l < mapwidth; l++)
+                        {
+                            //horizontal
+                            fs.WriteByte((byte)(proj.Map.Data[j, l] & 0xFF));
+                            // Map cells are 16-bit little-endian, like tile cells.
+                            fs.WriteByte((byte)((proj.Map.Data[j, l] & 0xFF00) >> 8));
+                        }
+                    }
+                }
+                // FilePath changes only after all data has been written.
+                proj.FilePath = string.Copy(path);
             }
-            //map
-            if (proj.Map != null)
+            catch
             {
-                mapwidth = (int)proj.Map.Width;
-                mapheight = (int)proj.Map.Height;
-                fs.WriteByte(ha);
-                fs.WriteByte(hb++);
-                fs.WriteByte((byte)(mapwidth & 0xFF));
-                fs.WriteByte((byte)((mapwidth & 0xFF00) >> 8));
-                fs.WriteByte((byte)(mapheight & 0xFF));
-                fs.WriteByte((byte)((mapheight & 0xFF00) >> 8));
-                for (j = 0; j < mapheight; j++)
-                {
-                    //vertical
-                    for (l = 0; l < mapwidth; l++)
-                    {
-                        //horizontal
-                        fs.WriteByte((byte)(proj.Map.Data[j, l] & 0xFF));
-                        // Map cells are 16-bit little-endian, like tile cells.
-                        fs.WriteByte((byte)((proj.Map.Data[j, l] & 0xFF00) >> 8));
-                    }
-                }
+                return false;
             }
-            // FilePath changes only after all data has been written.
-            proj.FilePath = string.Copy(path);
-            fs.Close();
+            finally
+            {
+                fs.Close();
+            }
             return true;
         }
         #endregion

@@ -118,68 +118,71 @@ namespace Nordevan.Chars
 			try  {  handle = File.Create(path);  }
 			catch  {  return false;  }
 
-			handle.Seek(0, SeekOrigin.Begin);
-
-			// Runs before writing so values fit the single bytes written below.
-			proj.CorrectDataMax();
-
-			// first two bytes
-			handle.WriteByte(66);
-			// Written order is 66 then 0, the reverse of the order Load's comment describes; Load
-			// ignores both bytes.
-			handle.WriteByte(0);
-
-			// save ordering map (last line first)
-			for (y = 0; y < 512; y++)
+			try
 			{
-				for (x = 0; x < 8; x++)
+				handle.Seek(0, SeekOrigin.Begin);
+
+				// Runs before writing so values fit the single bytes written below.
+				proj.CorrectDataMax();
+
+				// first two bytes, 0 then 66, as Load describes them
+				handle.WriteByte(0);
+				handle.WriteByte(66);
+
+				// save ordering map (last line first)
+				for (y = 0; y < 512; y++)
 				{
-					handle.WriteByte( (byte) proj.Map.Data[ 511-y, x ] );
-				}
-			}
-
-			// save tile palette indexes
-			// SEUCK uses all 256 tiles - blanks don't exist, so these tiles have no colour
-			for (n = 0; n < 128; n++)
-			{
-				handle.WriteByte( proj.Tiles.Items[n].Colour );
-			}
-			for (n = 0; n < 128; n++)
-			{
-				// Colour bytes for tiles 128-255 are zero so the table stays 256 entries long.
-				handle.WriteByte( 0 );
-			}
-
-			// save tile char-indexes
-			for (n = 0; n < 128; n++)
-			{
-				for (y = 0; y < 5; y++)
-				{
-					for (x = 0; x < 5; x++)
+					for (x = 0; x < 8; x++)
 					{
-						handle.WriteByte( (byte) proj.Tiles.Items[n].Data[y, x] );
+						handle.WriteByte( (byte) proj.Map.Data[ 511-y, x ] );
 					}
 				}
-			}
 
-			// save char-images
-			for (n = 0; n < 254; n++)
-			{
-				for (x = 0; x < 8; x++)
+				// save tile palette indexes
+				// SEUCK uses all 256 tiles - blanks don't exist, so these tiles have no colour
+				for (n = 0; n < 128; n++)
 				{
-					handle.WriteByte( proj.Chars.Items[n].Data[x] );
+					handle.WriteByte( proj.Tiles.Items[n].Colour );
+				}
+				for (n = 0; n < 128; n++)
+				{
+					// Colour bytes for tiles 128-255 are zero so the table stays 256 entries long.
+					handle.WriteByte( 0 );
+				}
+
+				// save tile char-indexes
+				for (n = 0; n < 128; n++)
+				{
+					for (y = 0; y < 5; y++)
+					{
+						for (x = 0; x < 5; x++)
+						{
+							handle.WriteByte( (byte) proj.Tiles.Items[n].Data[y, x] );
+						}
+					}
+				}
+
+				// save char-images
+				for (n = 0; n < 254; n++)
+				{
+					for (x = 0; x < 8; x++)
+					{
+						handle.WriteByte( proj.Chars.Items[n].Data[x] );
+					}
+				}
+
+				// save trailing bytes
+				handle.WriteByte( 0x3F );
+				// One 0x3F and nine 0xFF bytes complete the 9596-byte size that Load checks for.
+				for (n = 0; n < 9; n++)
+				{
+					handle.WriteByte( 0xFF );
 				}
 			}
-
-			// save trailing bytes
-			handle.WriteByte( 0x3F );
-			// One 0x3F and nine 0xFF bytes complete the 9596-byte size that Load checks for.
-			for (n = 0; n < 9; n++)
+			finally
 			{
-				handle.WriteByte( 0xFF );
+				handle.Close();
 			}
-
-			handle.Close();
 
 			return true;	// success
 		}

@@ -34,39 +34,44 @@ namespace Nordevan.Chars
             StreamWriter writer;
             if ((writer = new StreamWriter(path)) == null) { return false; }
 
-            writer.Write("\r\n\r\n; " + HeaderStr);
-            writer.Write("\r\n\r\n");
-
-            for (y = 0; y < numSubHeight; y++)
+            try
             {
-                for (x = 0; x < numSubWidth; x++)
+                writer.Write("\r\n\r\n; " + HeaderStr);
+                writer.Write("\r\n\r\n");
+
+                for (y = 0; y < numSubHeight; y++)
                 {
-                    writer.Write("\r\n; SUB-MAP ({0},{1})...", x, y);
-                    writer.Write("\r\n; {0}x{1} cells, 8-bits per cell.", subMapWidthChars, subMapHeightChars);
-                    writer.Write("\r\n\r\nsubmap_x{0}_y{1}_data", x, y);
-                    writer.Write("\r\n");
-                    for (i = 0; i < subMapHeightChars; i++)
+                    for (x = 0; x < numSubWidth; x++)
                     {
-                        for (c = 0; c < subMapWidthChars; c++)
+                        writer.Write("\r\n; SUB-MAP ({0},{1})...", x, y);
+                        writer.Write("\r\n; {0}x{1} cells, 8-bits per cell.", subMapWidthChars, subMapHeightChars);
+                        writer.Write("\r\n\r\nsubmap_x{0}_y{1}_data", x, y);
+                        writer.Write("\r\n");
+                        for (i = 0; i < subMapHeightChars; i++)
                         {
-                            tStr = "\r\n.byte ";
-                            // A new .byte line starts at every 16th value of the sub-map.
-                            if ((i * subMapWidthChars + c) % BytesPerLine == 0) { writer.Write(tStr); }
+                            for (c = 0; c < subMapWidthChars; c++)
+                            {
+                                tStr = "\r\n.byte ";
+                                // A new .byte line starts at every 16th value of the sub-map.
+                                if ((i * subMapWidthChars + c) % BytesPerLine == 0) { writer.Write(tStr); }
 
-                            tStr = "${0:x2}";
-                            // No comma after the last value of a line or of the sub-map.
-                            if ((i * subMapWidthChars + c) % BytesPerLine != 15 && i * subMapWidthChars + c != numCells - 1) { tStr += ","; }
+                                tStr = "${0:x2}";
+                                // No comma after the last value of a line or of the sub-map.
+                                if ((i * subMapWidthChars + c) % BytesPerLine != 15 && i * subMapWidthChars + c != numCells - 1) { tStr += ","; }
 
-                            writer.Write(tStr,
-                                (map.Data[(y * subMapHeightChars) + i, (x * subMapWidthChars) + c] & 0xff));
+                                writer.Write(tStr,
+                                    (map.Data[(y * subMapHeightChars) + i, (x * subMapWidthChars) + c] & 0xff));
+                            }
                         }
+                        writer.Write("\r\n\r\n\r\n");
                     }
-                    writer.Write("\r\n\r\n\r\n");
                 }
+                writer.Write("\r\n\r\n\r\n\r\n\r\n");
             }
-            writer.Write("\r\n\r\n\r\n\r\n\r\n");
-
-            writer.Close();
+            finally
+            {
+                writer.Close();
+            }
 
             return true;
         }
@@ -96,54 +101,59 @@ namespace Nordevan.Chars
             StreamWriter writer;
             if ((writer = new StreamWriter(path)) == null) { return false; }
 
-            writer.Write("\r\n\r\n; " + HeaderStr);
-            writer.Write("\r\n\r\n");
-
-            for (y = 0; y < numSubHeight; y++)
+            try
             {
-                for (x = 0; x < numSubWidth; x++)
+                writer.Write("\r\n\r\n; " + HeaderStr);
+                writer.Write("\r\n\r\n");
+
+                for (y = 0; y < numSubHeight; y++)
                 {
-                    writer.Write("\r\n; SUB-MAP ({0},{1})...", x, y);
-                    writer.Write("\r\n; {0}x{1} cells, 16-bits per cell, split.", subMapWidthChars, subMapHeightChars);
-                    writer.Write("\r\n\r\nsubmap_x{0}_y{1}_data_lo", x, y);
-                    writer.Write("\r\n");
-                    for (i = 0; i < subMapHeightChars; i++)
+                    for (x = 0; x < numSubWidth; x++)
                     {
-                        for (c = 0; c < subMapWidthChars; c++)
+                        writer.Write("\r\n; SUB-MAP ({0},{1})...", x, y);
+                        writer.Write("\r\n; {0}x{1} cells, 16-bits per cell, split.", subMapWidthChars, subMapHeightChars);
+                        writer.Write("\r\n\r\nsubmap_x{0}_y{1}_data_lo", x, y);
+                        writer.Write("\r\n");
+                        for (i = 0; i < subMapHeightChars; i++)
                         {
-                            tStr = "\r\n.byte ";
-                            if ((i * subMapWidthChars + c) % BytesPerLine == 0) { writer.Write(tStr); }
+                            for (c = 0; c < subMapWidthChars; c++)
+                            {
+                                tStr = "\r\n.byte ";
+                                if ((i * subMapWidthChars + c) % BytesPerLine == 0) { writer.Write(tStr); }
 
-                            tStr = "${0:x2}";
-                            if ((i * subMapWidthChars + c) % BytesPerLine != 15 && i * subMapWidthChars + c != numCells - 1) { tStr += ","; }
+                                tStr = "${0:x2}";
+                                if ((i * subMapWidthChars + c) % BytesPerLine != 15 && i * subMapWidthChars + c != numCells - 1) { tStr += ","; }
 
-                            writer.Write(tStr,
-                                (map.Data[(y * subMapHeightChars) + i, (x * subMapWidthChars) + c] & 0xff));
+                                writer.Write(tStr,
+                                    (map.Data[(y * subMapHeightChars) + i, (x * subMapWidthChars) + c] & 0xff));
+                            }
                         }
-                    }
 
-                    writer.Write("\r\n\r\nsubmap_x{0}_y{1}_data_hi", x, y);
-                    writer.Write("\r\n");
-                    for (i = 0; i < subMapHeightChars; i++)
-                    {
-                        for (c = 0; c < subMapWidthChars; c++)
+                        writer.Write("\r\n\r\nsubmap_x{0}_y{1}_data_hi", x, y);
+                        writer.Write("\r\n");
+                        for (i = 0; i < subMapHeightChars; i++)
                         {
-                            tStr = "\r\n.byte ";
-                            if ((i * subMapWidthChars + c) % BytesPerLine == 0) { writer.Write(tStr); }
+                            for (c = 0; c < subMapWidthChars; c++)
+                            {
+                                tStr = "\r\n.byte ";
+                                if ((i * subMapWidthChars + c) % BytesPerLine == 0) { writer.Write(tStr); }
 
-                            tStr = "${0:x2}";
-                            if ((i * subMapWidthChars + c) % BytesPerLine != 15 && i * subMapWidthChars + c != numCells - 1) { tStr += ","; }
+                                tStr = "${0:x2}";
+                                if ((i * subMapWidthChars + c) % BytesPerLine != 15 && i * subMapWidthChars + c != numCells - 1) { tStr += ","; }
 
-                            writer.Write(tStr,
-                                (map.Data[(y * subMapHeightChars) + i, (x * subMapWidthChars) + c] & 0xff00) >> 8);
+                                writer.Write(tStr,
+                                    (map.Data[(y * subMapHeightChars) + i, (x * subMapWidthChars) + c] & 0xff00) >> 8);
+                            }
                         }
+                        writer.Write("\r\n\r\n\r\n");
                     }
-                    writer.Write("\r\n\r\n\r\n");
                 }
+                writer.Write("\r\n\r\n\r\n\r\n\r\n");
             }
-            writer.Write("\r\n\r\n\r\n\r\n\r\n");
-
-            writer.Close();
+            finally
+            {
+                writer.Close();
+            }
 
             return true;
         }
@@ -175,73 +185,78 @@ namespace Nordevan.Chars
             StreamWriter writer;
             if ((writer = new StreamWriter(path)) == null) { return false; }
 
-            writer.Write("\r\n\r\n; " + HeaderStr);
-            writer.Write("\r\n\r\n");
-
-            for (y = 0; y < numSubHeight; y++)
+            try
             {
-                for (x = 0; x < numSubWidth; x++)
+                writer.Write("\r\n\r\n; " + HeaderStr);
+                writer.Write("\r\n\r\n");
+
+                for (y = 0; y < numSubHeight; y++)
                 {
-                    writer.Write("\r\n; SUB-MAP ({0},{1})...", x, y);
-                    writer.Write("\r\n; {0}x{1} cells, 12-bits per cell, split, high nybbles packed.", subMapWidthChars, subMapHeightChars);
-                    writer.Write("\r\n\r\nsubmap_x{0}_y{1}_data_lo", x, y);
-                    writer.Write("\r\n");
-                    for (i = 0; i < subMapHeightChars; i++)
+                    for (x = 0; x < numSubWidth; x++)
                     {
-                        for (c = 0; c < subMapWidthChars; c++)
+                        writer.Write("\r\n; SUB-MAP ({0},{1})...", x, y);
+                        writer.Write("\r\n; {0}x{1} cells, 12-bits per cell, split, high nybbles packed.", subMapWidthChars, subMapHeightChars);
+                        writer.Write("\r\n\r\nsubmap_x{0}_y{1}_data_lo", x, y);
+                        writer.Write("\r\n");
+                        for (i = 0; i < subMapHeightChars; i++)
                         {
-                            tStr = "\r\n.byte ";
-                            if ((i * subMapWidthChars + c) % BytesPerLine == 0) { writer.Write(tStr); }
-
-                            tStr = "${0:x2}";
-                            if ((i * subMapWidthChars + c) % BytesPerLine != 15 && i * subMapWidthChars + c != numCells - 1) { tStr += ","; }
-
-                            writer.Write(tStr,
-                                (map.Data[(y * subMapHeightChars) + i, (x * subMapWidthChars) + c] & 0xff));
-                        }
-                    }
-
-                    writer.Write("\r\n\r\nsubmap_x{0}_y{1}_data_hi", x, y);
-                    writer.Write("\r\n");
-                    uhi = 0;
-                    jj = 0;
-                    for (i = 0; i < subMapHeightChars; i++)
-                    {
-                        for (c = 0; c < subMapWidthChars; c++)
-                        {
-                            tStr = "\r\n.byte ";
-                            // jj counts packed bytes, so this line-break test also needs the cell
-                            // position, which limits where a line can start.
-                            if (jj % BytesPerLine == 0 && (i * subMapWidthChars + c) % BytesPerLine == 0) { writer.Write(tStr); }
-
-                            if (((i * subMapWidthChars) + c) % 2 == 0)
+                            for (c = 0; c < subMapWidthChars; c++)
                             {
-                                // For example 0x3AB gives 0x30 here, and an odd cell of 0x5CD then
-                                // adds 0x05, making 0x35.
-                                uhi = (byte)((map.Data[(y * subMapHeightChars) + i, (x * subMapWidthChars) + c] & 0xf00) >> 4);
-                            }
-                            else
-                            {
-                                uhi += (byte)((map.Data[(y * subMapHeightChars) + i, (x * subMapWidthChars) + c] & 0xf00) >> 8);
-                            }
+                                tStr = "\r\n.byte ";
+                                if ((i * subMapWidthChars + c) % BytesPerLine == 0) { writer.Write(tStr); }
 
-                            // A byte is written after each odd cell, and after the last cell if it
-                            // is even, with its low nibble left as zero.
-                            if (((i * subMapWidthChars) + c) % 2 != 0 || (numCells - 1 == ((i * subMapWidthChars) + c)))
-                            {
                                 tStr = "${0:x2}";
-                                if (jj % BytesPerLine != 15 && i * subMapWidthChars + c != numCells - 1) { tStr += ","; }
-                                writer.Write(tStr, uhi);
-                                jj++;
+                                if ((i * subMapWidthChars + c) % BytesPerLine != 15 && i * subMapWidthChars + c != numCells - 1) { tStr += ","; }
+
+                                writer.Write(tStr,
+                                    (map.Data[(y * subMapHeightChars) + i, (x * subMapWidthChars) + c] & 0xff));
                             }
                         }
-                    }
-                    writer.Write("\r\n\r\n\r\n");
-                }
-            }
-            writer.Write("\r\n\r\n\r\n\r\n\r\n");
 
-            writer.Close();
+                        writer.Write("\r\n\r\nsubmap_x{0}_y{1}_data_hi", x, y);
+                        writer.Write("\r\n");
+                        uhi = 0;
+                        jj = 0;
+                        for (i = 0; i < subMapHeightChars; i++)
+                        {
+                            for (c = 0; c < subMapWidthChars; c++)
+                            {
+                                tStr = "\r\n.byte ";
+                                // jj counts packed bytes, so this line-break test also needs the cell
+                                // position, which limits where a line can start.
+                                if (jj % BytesPerLine == 0 && (i * subMapWidthChars + c) % BytesPerLine == 0) { writer.Write(tStr); }
+
+                                if (((i * subMapWidthChars) + c) % 2 == 0)
+                                {
+                                    // For example 0x3AB gives 0x30 here, and an odd cell of 0x5CD then
+                                    // adds 0x05, making 0x35.
+                                    uhi = (byte)((map.Data[(y * subMapHeightChars) + i, (x * subMapWidthChars) + c] & 0xf00) >> 4);
+                                }
+                                else
+                                {
+                                    uhi += (byte)((map.Data[(y * subMapHeightChars) + i, (x * subMapWidthChars) + c] & 0xf00) >> 8);
+                                }
+
+                                // A byte is written after each odd cell, and after the last cell if it
+                                // is even, with its low nibble left as zero.
+                                if (((i * subMapWidthChars) + c) % 2 != 0 || (numCells - 1 == ((i * subMapWidthChars) + c)))
+                                {
+                                    tStr = "${0:x2}";
+                                    if (jj % BytesPerLine != 15 && i * subMapWidthChars + c != numCells - 1) { tStr += ","; }
+                                    writer.Write(tStr, uhi);
+                                    jj++;
+                                }
+                            }
+                        }
+                        writer.Write("\r\n\r\n\r\n");
+                    }
+                }
+                writer.Write("\r\n\r\n\r\n\r\n\r\n");
+            }
+            finally
+            {
+                writer.Close();
+            }
 
             return true;
         }

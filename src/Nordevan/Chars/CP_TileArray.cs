@@ -858,14 +858,19 @@ namespace Nordevan.Chars
         // Saving in file failed.
         return false;
       }
-      file.Seek(0, SeekOrigin.Begin);
+      try
+      {
+        file.Seek(0, SeekOrigin.Begin);
 
-      for (int n = 0; n < count; n++)
-        for (int yy = 0; yy < height; yy++)
-          for (int xx = 0; xx < width; xx++)
-            file.WriteByte((byte)Items[n].Data[yy, xx]);
-
-      file.Close();
+        for (int n = 0; n < count; n++)
+          for (int yy = 0; yy < height; yy++)
+            for (int xx = 0; xx < width; xx++)
+              file.WriteByte((byte)Items[n].Data[yy, xx]);
+      }
+      finally
+      {
+        file.Close();
+      }
 
       return true;
     }
@@ -887,12 +892,17 @@ namespace Nordevan.Chars
         // Saving in file failed.
         return false;
       }
-      file.Seek(0, SeekOrigin.Begin);
+      try
+      {
+        file.Seek(0, SeekOrigin.Begin);
 
-      for (int n = 0; n < count; n++)
-        file.WriteByte(Items[n].Colour);
-
-      file.Close();
+        for (int n = 0; n < count; n++)
+          file.WriteByte(Items[n].Colour);
+      }
+      finally
+      {
+        file.Close();
+      }
 
       return true;
     }
