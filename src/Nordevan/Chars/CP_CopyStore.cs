@@ -156,7 +156,7 @@ namespace Nordevan.Chars
 			int  width;
 			int  height;
 			int  data;
-			char[]  ca;
+			byte[]  ca;
 			FileStream  handle;
 
 			// safety checks
@@ -199,11 +199,12 @@ namespace Nordevan.Chars
 					// tag
 					handle.WriteByte(  XTiles.Items[n].Tag  );
 					// name
-					ca = XTiles.Items[n].Name.ToCharArray();
-					// Each name character is cut to one byte, followed by a zero terminator.
-					for (y = 0; y < ca.Length; y++)
+					ca = System.Text.Encoding.Default.GetBytes( XTiles.Items[n].Name );
+					// The name is encoded as the loader decodes it, at most 32 bytes, followed by a
+					// zero terminator.
+					for (y = 0; y < ca.Length && y < 32; y++)
 					{
-						handle.WriteByte( (byte) ca[y] );
+						handle.WriteByte( ca[y] );
 					}
 					handle.WriteByte( 0 );
 				}
